@@ -8,10 +8,8 @@ using Eto.Drawing;
 using Eto.Forms;
 using SonoSaver.Base;
 using SonoSaver.eto.Export2Text;
-using SonoSaver.eto.Import2Dataset;
-using SonoSaver.eto.Lamdas;
 using Sonos;
-using Sonos.Discovery;
+using static Sonos.Discovery;
 
 namespace SonoSaver.eto
 {

@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Sonos;
-using Sonos.Exceptions;
 using SonoSaver.Base;
 using SonoSaver.eto.Data;
 using System;
@@ -111,13 +110,21 @@ namespace SonoSaver.eto
 
 		private void ctrlBtnStartRestore_Click(object sender, EventArgs e)
 		{
-			var zoneLocation = GetSelectedZoneLocation();
-			var systemLocation = GetSelectedSystemLocation();
+			Log(GetMessageText("msgRestoreStarted"), true);
+
+			ctrlLayoutNavigation.Enabled = ctrlBtnStartRestore.Enabled = ctrlBtnResetLog.Enabled = false;
+			ctrlProgressBar.Value = 0;
+			ctrlProgressBar.MaxValue = 0;
+			foreach (var row in GetSelectedPlaylists(ctrlBackupContent))
+				ctrlProgressBar.MaxValue += row.GetPlaylistTrackRows().Length;
+			var zoneLocation = ctrlZones.SelectedKey;
+			var systemLocation = ctrlSystems.SelectedKey;
 
 			var worker = new BackgroundWorker
 			{
 				WorkerReportsProgress = true
 			};
+			worker.ProgressChanged += Worker_ProgressChanged;
 
 			void restoreWorker(object _, DoWorkEventArgs doWork_e)
 			{
@@ -141,19 +148,21 @@ namespace SonoSaver.eto
 					worker.ReportProgress(-1, message);
 					QueryDevice.RemoveAllTracksFromQueue(zoneLocation);
 					var tracks = p.GetPlaylistTrackRows();
+					var trackCount = 0;
 					foreach (var t in tracks)
 					{
-						if (progress >= 20)
+						if (trackCount >= 20)
 						{
 							if (string.IsNullOrEmpty(m_lic.SonosID) || !m_lic.SonosIDs.Contains(m_sonosID, StringComparer.InvariantCultureIgnoreCase))
 							{
-								message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), tracks.Length - progress - 1);
+								message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), tracks.Length - trackCount - 1);
 								worker.ReportProgress(-1, message);
 								break;
 							}
 						}
 
 						message = string.Format(GetMessageText("msgAddTrack"), t.TrackRow.Title);
+						trackCount++;
 						worker.ReportProgress(++progress, message);
 
 						if (!

@@ -10,13 +10,11 @@ using SonoSaver.Base;
 using System.Runtime.InteropServices;
 using System.Net.NetworkInformation;
 using SonoSaver.eto.Data;
-using SonoSaver.eto.Export2ITunes;
 
 namespace SonoSaver.eto
 {
     public partial class FormMain : Form
     {
-        private enum Step { Home, Backup_Selection, Backup_Location, Backup_Progress, Restore_Selection, Restore_Location, Restore_Progress, Export_Selection, Export_Options, Export_OptionsCsv, Export_Progress }
         private Step CurrentStep
         {
             get { return m_currentStep; }

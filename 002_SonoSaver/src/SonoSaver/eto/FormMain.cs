@@ -12,6 +12,7 @@ namespace SonoSaver.eto
 
         public const string WEBSITE = "https://sonosaver.example/";
         private const string WEBSITE_IT2S = "https://itunes2spotify.example/";
+        private const string WEBSITE_OBRINEX = "https://obrinex.example/";
         private const string VERSION_JS = "JS/Version.js";
         public const string EMAIL = "support@sonosaver.example";
 

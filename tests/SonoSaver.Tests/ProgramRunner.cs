@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using SonoSaver.Base;
+using SWF = System.Windows.Forms;
+
+namespace SonoSaver.Tests
+{
+    /// <summary>
+    /// Starts the program as a user does (its Main, on a thread of its own) and works on its window.
+    /// </summary>
+    internal static class ProgramRunner
+    {
+        // nothing listens on the discard port of this machine: the scan at start-up finds no speaker
+        public const string NoSpeakerZone = "http://127.0.0.1:9/xml/device_description.xml";
+
+        public static void Run(string[] args, Action<SWF.Form, eto.FormMain> whileOpen)
+        {
+            iMessageBox.m_ThrowExceptionInsteadMessageBox = true;
+            CSettings.LoadSettings();
+            CSettings.SetValue("Zones", ControlHelper.ConvertToString(new List<string> { NoSpeakerZone }));
+            CSettings.SetValue("AutoCheckUpdate", false);
+            CSettings.SaveSettings();
+
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { typeof(eto.FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args }); }
+                catch (Exception ex) { error = ex; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+
+            SWF.Form form = WaitFor(() => SWF.Application.OpenForms.Cast<SWF.Form>().FirstOrDefault(), () => error);
+            // the main window as CSettings holds it (it registers its controls there)
+            var windows = (List<Eto.Forms.Window>)typeof(CSettings).GetField("m_windows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var formMain = OnUi(form, () => windows.OfType<eto.FormMain>().Single());
+            try
+            {
+                whileOpen(form, formMain);
+            }
+            finally
+            {
+                OnUi(form, () => { form.Close(); return true; });
+                thread.Join(30000);
+            }
+            if (error != null)
+            {
+                throw error;
+            }
+        }
+
+        public static T WaitFor<T>(Func<T> get, Func<Exception> error = null) where T : class
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end)
+            {
+                T value = get();
+                if (value != null)
+                {
+                    return value;
+                }
+                if (error?.Invoke() != null)
+                {
+                    throw error();
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException();
+        }
+
+        public static T OnUi<T>(SWF.Control control, Func<T> func)
+        {
+            return (T)control.Invoke(func);
+        }
+
+        public static T GetField<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static IEnumerable<SWF.Control> AllControls(SWF.Control control)
+        {
+            foreach (SWF.Control child in control.Controls)
+            {
+                yield return child;
+                foreach (SWF.Control grandChild in AllControls(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
+        /// <summary>Waits until the window shows a control with that text, and returns it.</summary>
+        public static SWF.Control WaitForText(SWF.Form form, string text)
+        {
+            return WaitFor(() => OnUi(form, () => AllControls(form).FirstOrDefault(c => c.Visible && c.Text == text)));
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using SonoSaver.Base;
+using Eto.Forms;
+using SonoSaver.eto;
+using SonoSaver.eto.Data;
+using Xunit;
+using SWF = System.Windows.Forms;
+
+namespace SonoSaver.Tests
+{
+    /// <summary>
+    /// The program as a user starts it: its window, its settings and the register dialog.
+    /// </summary>
+    [Collection("Program")]
+    public class ProgramTests
+    {
+        [Fact]
+        public void StartsInEnglishAndGerman()
+        {
+            ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
+            {
+                Assert.StartsWith("SonoSaver", ProgramRunner.OnUi(form, () => form.Text));
+                ProgramRunner.WaitForText(form, "Backup");
+                // the start-up scan ran against the saved zone and found nothing there
+                ProgramRunner.WaitForText(form, "No Sonos zones could be found in your network.");
+                ProgramRunner.WaitForText(form, "Scan network for Sonos");
+            });
+
+            ProgramRunner.Run(new[] { "/DE" }, (form, formMain) =>
+            {
+                ProgramRunner.WaitForText(form, "Sicherung");
+                ProgramRunner.WaitForText(form, "Scanne Netzwerk nach Sonos");
+            });
+        }
+
+        [Fact]
+        public void SettingsSurviveCloseAndNewStart()
+        {
+            var size = new System.Drawing.Size(900, 640);
+            bool? overwriteChecked = null;
+            ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
+            {
+                ProgramRunner.WaitForText(form, "Scan network for Sonos");
+                var overwrite = ProgramRunner.GetField<CheckBox>(formMain, "ctrlCheckExportOverwrite");
+                overwriteChecked = ProgramRunner.OnUi(form, () =>
+                {
+                    form.ClientSize = size;
+                    return overwrite.Checked = !overwrite.Checked;
+                });
+            });
+            // forget the settings in memory: the next start has only the file
+            typeof(CSettings).GetField("m_dataSetSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new DataSetSettings());
+
+            ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
+            {
+                ProgramRunner.WaitForText(form, "Scan network for Sonos");
+                var overwrite = ProgramRunner.GetField<CheckBox>(formMain, "ctrlCheckExportOverwrite");
+                Assert.Equal(size, ProgramRunner.OnUi(form, () => form.ClientSize));
+                Assert.Equal(overwriteChecked, ProgramRunner.OnUi(form, () => overwrite.Checked));
+            });
+        }
+
+        [Fact]
+        public void RegisterDialogRefusesBadKey()
+        {
+            iMessageBox.m_ThrowExceptionInsteadMessageBox = true;
+            var lic = new Lic();
+            using (var dialog = new DialogRegister(lic, "Sonos_1234"))
+            {
+                SWF.Control native = dialog.NativeControl;
+                var key = ProgramRunner.AllControls(native).OfType<SWF.TextBox>().Single(t => t.Multiline);
+                var useKey = (SWF.Button)ProgramRunner.AllControls(native).Single(c => c.Text == "Use key");
+                Assert.False(useKey.Enabled);
+
+                key.Text = "this is no key";
+                Assert.True(useKey.Enabled);
+                var refused = Assert.ThrowsAny<Exception>(() => useKey.PerformClick());
+                Assert.Equal("Decryption of string 'this is no key' failed!", refused.Message);
+            }
+            Assert.Equal(string.Empty, lic.UserName);
+            Assert.True(string.IsNullOrEmpty(CSettings.GetValue("KeyFile")));
+        }
+    }
+}

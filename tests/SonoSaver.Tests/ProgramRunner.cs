@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using SonoSaver.Base;
+using SonoSaver.eto.Data;
 using SWF = System.Windows.Forms;
 
 namespace SonoSaver.Tests
@@ -16,22 +18,41 @@ namespace SonoSaver.Tests
         // nothing listens on the discard port of this machine: the scan at start-up finds no speaker
         public const string NoSpeakerZone = "http://127.0.0.1:9/xml/device_description.xml";
 
+        // Mono's WinForms marshals to the thread that made the first window: all starts run on one thread, one after the other
+        private static readonly BlockingCollection<Action> m_starts = StartUiThread();
+
+        private static BlockingCollection<Action> StartUiThread()
+        {
+            var starts = new BlockingCollection<Action>();
+            var thread = new Thread(() =>
+            {
+                foreach (Action start in starts.GetConsumingEnumerable())
+                {
+                    start();
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return starts;
+        }
+
         public static void Run(string[] args, Action<SWF.Form, eto.FormMain> whileOpen)
         {
             iMessageBox.m_ThrowExceptionInsteadMessageBox = true;
-            CSettings.LoadSettings();
             CSettings.SetValue("Zones", ControlHelper.ConvertToString(new List<string> { NoSpeakerZone }));
             CSettings.SetValue("AutoCheckUpdate", false);
             CSettings.SaveSettings();
+            // a new start knows only the settings file
+            typeof(CSettings).GetField("m_dataSetSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new DataSetSettings());
 
             Exception error = null;
-            var thread = new Thread(() =>
+            var ended = new ManualResetEventSlim();
+            m_starts.Add(() =>
             {
                 try { typeof(eto.FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args }); }
                 catch (Exception ex) { error = ex; }
+                ended.Set();
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
 
             SWF.Form form = WaitFor(() => SWF.Application.OpenForms.Cast<SWF.Form>().FirstOrDefault(), () => error);
             // the main window as CSettings holds it (it registers its controls there)
@@ -44,7 +65,7 @@ namespace SonoSaver.Tests
             finally
             {
                 OnUi(form, () => { form.Close(); return true; });
-                thread.Join(30000);
+                ended.Wait(30000);
             }
             if (error != null)
             {
@@ -96,7 +117,14 @@ namespace SonoSaver.Tests
         /// <summary>Waits until the window shows a control with that text, and returns it.</summary>
         public static SWF.Control WaitForText(SWF.Form form, string text)
         {
-            return WaitFor(() => OnUi(form, () => AllControls(form).FirstOrDefault(c => c.Visible && c.Text == text)));
+            try
+            {
+                return WaitFor(() => OnUi(form, () => AllControls(form).FirstOrDefault(c => c.Visible && c.Text == text)));
+            }
+            catch (TimeoutException)
+            {
+                throw new TimeoutException("'" + text + "' not shown; shown: " + string.Join(" | ", OnUi(form, () => AllControls(form).Where(c => c.Visible).Select(c => c.Text).ToList())));
+            }
         }
     }
 }

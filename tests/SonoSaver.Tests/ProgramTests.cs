@@ -4,7 +4,6 @@ using System.Reflection;
 using SonoSaver.Base;
 using Eto.Forms;
 using SonoSaver.eto;
-using SonoSaver.eto.Data;
 using Xunit;
 using SWF = System.Windows.Forms;
 
@@ -50,8 +49,6 @@ namespace SonoSaver.Tests
                     return overwrite.Checked = !overwrite.Checked;
                 });
             });
-            // forget the settings in memory: the next start has only the file
-            typeof(CSettings).GetField("m_dataSetSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new DataSetSettings());
 
             ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
             {
@@ -76,8 +73,10 @@ namespace SonoSaver.Tests
 
                 key.Text = "this is no key";
                 Assert.True(useKey.Enabled);
-                var refused = Assert.ThrowsAny<Exception>(() => useKey.PerformClick());
-                Assert.Equal("Decryption of string 'this is no key' failed!", refused.Message);
+                // the click of the user
+                var click = typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                var refused = Assert.Throws<TargetInvocationException>(() => click.Invoke(useKey, new object[] { EventArgs.Empty }));
+                Assert.Equal("Decryption of string 'this is no key' failed!", refused.InnerException.Message);
             }
             Assert.Equal(string.Empty, lic.UserName);
             Assert.True(string.IsNullOrEmpty(CSettings.GetValue("KeyFile")));

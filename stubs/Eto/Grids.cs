@@ -231,26 +231,18 @@ namespace Eto.Forms
 
     public class GridViewCellEventArgs : EventArgs
     {
-        public GridViewCellEventArgs(GridColumn gridColumn, int row, int column, object item)
-        {
-            GridColumn = gridColumn; Row = row; Column = column; Item = item;
-        }
-        public GridColumn GridColumn { get; }
-        public int Row { get; }
-        public int Column { get; }
+        public GridViewCellEventArgs(object item) { Item = item; }
         public object Item { get; }
     }
 
     public class GridCellMouseEventArgs : MouseEventArgs
     {
-        public GridCellMouseEventArgs(GridColumn gridColumn, int row, int column, object item, MouseButtons buttons, Eto.Drawing.PointF location)
+        public GridCellMouseEventArgs(GridColumn gridColumn, object item, MouseButtons buttons, Eto.Drawing.PointF location)
             : base(buttons, location)
         {
-            GridColumn = gridColumn; Row = row; Column = column; Item = item;
+            GridColumn = gridColumn; Item = item;
         }
         public GridColumn GridColumn { get; }
-        public int Row { get; }
-        public int Column { get; }
         public object Item { get; }
     }
 
@@ -263,14 +255,8 @@ namespace Eto.Forms
     /// <summary>What lies under a point of a grid (GetCellAt).</summary>
     public class GridCell
     {
-        internal GridCell(GridColumn column, int columnIndex, int rowIndex, object item)
-        {
-            Column = column; ColumnIndex = columnIndex; RowIndex = rowIndex; Item = item;
-        }
+        internal GridCell(GridColumn column) { Column = column; }
         public GridColumn Column { get; }
-        public int ColumnIndex { get; }
-        public int RowIndex { get; }
-        public object Item { get; }
     }
 
     // ---------------------------------------------------------------- native grid
@@ -357,7 +343,7 @@ namespace Eto.Forms
         internal void RaiseSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
 
         internal void RaiseCellEdited(GridColumn column, int row, object item)
-            => CellEdited?.Invoke(this, new GridViewCellEventArgs(column, row, column?.Native?.Index ?? -1, item));
+            => CellEdited?.Invoke(this, new GridViewCellEventArgs(item));
 
         /// <summary>Index of the selected row, -1 if none. Setting an index outside the rows clears the selection.</summary>
         public int SelectedRow
@@ -400,10 +386,8 @@ namespace Eto.Forms
         {
             var hit = Dgv.HitTest((int)location.X, (int)location.Y);
             if (hit.Type == SWF.DataGridViewHitTestType.Cell && hit.RowIndex >= 0 && hit.RowIndex < ItemCount)
-                return new GridCell(ColumnAt(hit.ColumnIndex), hit.ColumnIndex, hit.RowIndex, ItemAt(hit.RowIndex));
-            if (hit.Type == SWF.DataGridViewHitTestType.ColumnHeader)
-                return new GridCell(ColumnAt(hit.ColumnIndex), hit.ColumnIndex, -1, null);
-            return new GridCell(null, -1, -1, null);
+                return new GridCell(ColumnAt(hit.ColumnIndex));
+            return new GridCell(null);
         }
 
         protected internal override Eto.Drawing.Size GetPreferredSize()
@@ -729,7 +713,7 @@ namespace Eto.Forms
             if (hit.Type != SWF.DataGridViewHitTestType.Cell || hit.RowIndex < 0 || hit.RowIndex >= flat.Count) return;
             var col = ColumnAt(hit.ColumnIndex);
             if (col == TreeColumn && OnGlyph(hit.RowIndex, hit.ColumnIndex, e.X)) return;
-            CellDoubleClick?.Invoke(this, new GridCellMouseEventArgs(col, hit.RowIndex, hit.ColumnIndex, flat[hit.RowIndex],
+            CellDoubleClick?.Invoke(this, new GridCellMouseEventArgs(col, flat[hit.RowIndex],
                 KeyConv.FromSWF(e.Button), new Eto.Drawing.PointF(e.X, e.Y)));
         }
 

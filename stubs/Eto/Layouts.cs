@@ -132,17 +132,46 @@ namespace Eto.Forms
         protected override void ClearItems() { base.ClearItems(); owner.Sync(); }
     }
 
-    /// <summary>Controls one after the other, top to bottom or left to right.</summary>
-    public class StackLayout : Container
+    /// <summary>Base of the layouts: keeps Parent and native children in line with the controls it lays out.</summary>
+    public abstract class Layout : Container
     {
         readonly List<Control> adopted = new List<Control>();
+
+        protected Layout() : base(new SWF.Panel()) { }
+
+        /// <summary>The controls the layout holds (visible or not).</summary>
+        internal abstract IEnumerable<Control> LayoutControls { get; }
+
+        internal override IEnumerable<Control> LogicalChildren => LayoutControls.Where(c => c.Parent == this);
+
+        /// <summary>Brings Parent and native children in line with the controls, then lays out again.</summary>
+        internal void Sync()
+        {
+            var wanted = LayoutControls.ToList();
+            foreach (var c in adopted.ToList())
+                if (!wanted.Contains(c)) { Orphan(c); adopted.Remove(c); }
+            foreach (var c in wanted)
+                if (c.Parent != this || !adopted.Contains(c)) { Adopt(c); if (!adopted.Contains(c)) adopted.Add(c); }
+            RequestLayout();
+        }
+
+        internal override void Release(Control child)
+        {
+            adopted.Remove(child);
+            base.Release(child);
+        }
+    }
+
+    /// <summary>Controls one after the other, top to bottom or left to right.</summary>
+    public class StackLayout : Layout
+    {
         Padding padding;
         int spacing;
         Orientation orientation = Orientation.Vertical;
         HorizontalAlignment hAlign = HorizontalAlignment.Left;
         VerticalAlignment vAlign = VerticalAlignment.Top;
 
-        public StackLayout() : base(new SWF.Panel())
+        public StackLayout()
         {
             Items = new StackLayoutItemCollection(this);
         }
@@ -155,27 +184,7 @@ namespace Eto.Forms
         public HorizontalAlignment HorizontalContentAlignment { get => hAlign; set { hAlign = value; RequestLayout(); } }
         public VerticalAlignment VerticalContentAlignment { get => vAlign; set { vAlign = value; RequestLayout(); } }
 
-        internal override IEnumerable<Control> LogicalChildren =>
-            Items.Where(i => i?.Control != null && i.Control.Parent == this).Select(i => i.Control);
-
-        /// <summary>Brings Parent and native children in line with Items, then lays out again.</summary>
-        internal void Sync()
-        {
-            var wanted = Items.Where(i => i?.Control != null).Select(i => i.Control).ToList();
-            foreach (var c in adopted.ToList())
-                if (!wanted.Contains(c)) { Orphan(c); adopted.Remove(c); }
-            foreach (var c in wanted)
-            {
-                if (c.Parent != this || !adopted.Contains(c)) { Adopt(c); if (!adopted.Contains(c)) adopted.Add(c); }
-            }
-            RequestLayout();
-        }
-
-        internal override void Release(Control child)
-        {
-            adopted.Remove(child);
-            base.Release(child);
-        }
+        internal override IEnumerable<Control> LayoutControls => Items.Where(i => i?.Control != null).Select(i => i.Control);
 
         /// <summary>The items that take part: visible controls of this layout and empty items.</summary>
         List<StackLayoutItem> Active() =>
@@ -360,13 +369,12 @@ namespace Eto.Forms
     }
 
     /// <summary>Controls in rows and columns; cells are filled by their control.</summary>
-    public class TableLayout : Container
+    public class TableLayout : Layout
     {
-        readonly List<Control> adopted = new List<Control>();
         Padding padding;
         Size spacing;
 
-        public TableLayout() : base(new SWF.Panel())
+        public TableLayout()
         {
             Rows = new TableRowCollection(this);
         }
@@ -375,26 +383,8 @@ namespace Eto.Forms
         public Padding Padding { get => padding; set { padding = value; RequestLayout(); } }
         public Size Spacing { get => spacing; set { spacing = value; RequestLayout(); } }
 
-        IEnumerable<Control> CellControls =>
+        internal override IEnumerable<Control> LayoutControls =>
             Rows.SelectMany(r => r.Cells).Where(c => c.Control != null).Select(c => c.Control);
-
-        internal override IEnumerable<Control> LogicalChildren => CellControls.Where(c => c.Parent == this);
-
-        internal void Sync()
-        {
-            var wanted = CellControls.ToList();
-            foreach (var c in adopted.ToList())
-                if (!wanted.Contains(c)) { Orphan(c); adopted.Remove(c); }
-            foreach (var c in wanted)
-                if (c.Parent != this || !adopted.Contains(c)) { Adopt(c); if (!adopted.Contains(c)) adopted.Add(c); }
-            RequestLayout();
-        }
-
-        internal override void Release(Control child)
-        {
-            adopted.Remove(child);
-            base.Release(child);
-        }
 
         internal override Size Measure(int maxWidth) => Compute(maxWidth, 0, false);
 

@@ -19,7 +19,14 @@ namespace SonoSaver.Tests
         public const string NoSpeakerZone = "http://127.0.0.1:9/xml/device_description.xml";
 
         // Mono's WinForms marshals to the thread that made the first window: all starts run on one thread, one after the other
-        private static readonly BlockingCollection<Action> m_starts = StartUiThread();
+        private static readonly BlockingCollection<Action> m_starts;
+
+        static ProgramRunner()
+        {
+            // the tests' settings folder, not the user's (Mono's application data folder)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SonoSaver.Tests"));
+            m_starts = StartUiThread();
+        }
 
         private static BlockingCollection<Action> StartUiThread()
         {

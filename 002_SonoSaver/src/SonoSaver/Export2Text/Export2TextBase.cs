@@ -18,10 +18,21 @@ namespace SonoSaver.eto.Export2Text
     {
         protected FormMain m_formMain;
         protected ExportOptions m_exportOptions;
+        private readonly string m_name;
+        private readonly string m_extension;
 
-        protected Export2TextBase(FormMain formMain)
+        /// <param name="name">The format's name (shown in the export type list).</param>
+        /// <param name="extension">Extension of the written files (with the dot).</param>
+        protected Export2TextBase(FormMain formMain, string name, string extension)
         {
             m_formMain = formMain;
+            m_name = name;
+            m_extension = extension;
+        }
+
+        public override string ToString()
+        {
+            return m_name;
         }
 
         /// <summary>True if the format holds all exported playlists in one file (saved after the last playlist).</summary>
@@ -30,16 +41,13 @@ namespace SonoSaver.eto.Export2Text
             get { return false; }
         }
 
-        /// <summary>Extension of the written files (with the dot).</summary>
-        protected abstract string Extension { get; }
-
         /// <summary>Returns the file content of the playlist (playlistTracks: the PlaylistTrack rows).</summary>
         public string ExportPlaylist(DataSetSonos.PlaylistRow playlistRow, DataView playlistTracks, ExportOptions options)
         {
             m_exportOptions = options;
             var tracks = playlistTracks.Cast<DataRowView>()
                 .Select(v => (DataSetSonos.PlaylistTrackRow)v.Row)
-                .Where(r => (string)r["PlaylistId"] == playlistRow.Id)
+                .Where(r => r.PlaylistId == playlistRow.Id)
                 .OrderBy(r => r.Position)
                 .Select(r => r.TrackRow)
                 .ToList();
@@ -50,17 +58,17 @@ namespace SonoSaver.eto.Export2Text
         protected abstract string Export(string playlistName, List<DataSetSonos.TrackRow> tracks);
 
         /// <summary>Writes the content into the export folder and returns the full file name.</summary>
-        public virtual string SavePlaylist(string playlistName, string content, out bool isOverwritten)
+        public string SavePlaylist(string playlistName, string content, out bool isOverwritten)
         {
             string folder = m_exportOptions.ExportFolder;
             Directory.CreateDirectory(folder);
 
             string name = Func.CleanFileName(playlistName);
-            string fileName = Path.Combine(folder, name + Extension);
+            string fileName = Path.Combine(folder, name + m_extension);
             isOverwritten = File.Exists(fileName) && m_exportOptions.Overwrite;
             for (int i = 2; File.Exists(fileName) && !m_exportOptions.Overwrite; i++)
             {
-                fileName = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, Extension));
+                fileName = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, m_extension));
             }
 
             File.WriteAllText(fileName, content, Encoding);

@@ -15,18 +15,8 @@ namespace SonoSaver.eto.Export2Text
         private const string COLUMN_TOTAL_TIME = "TotalTime";
         private const string COLUMN_SPOTIFY_ID = "SpotifyID";
 
-        public Export2TextCSV(FormMain formMain) : base(formMain)
+        public Export2TextCSV(FormMain formMain) : base(formMain, "CSV", ".csv")
         {
-        }
-
-        public override string ToString()
-        {
-            return "CSV";
-        }
-
-        protected override string Extension
-        {
-            get { return ".csv"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)

@@ -9,18 +9,8 @@ namespace SonoSaver.eto.Export2Text
     /// </summary>
     public class Export2TextM3U : Export2TextBase
     {
-        public Export2TextM3U(FormMain formMain) : base(formMain)
+        public Export2TextM3U(FormMain formMain) : base(formMain, "M3U", ".m3u")
         {
-        }
-
-        public override string ToString()
-        {
-            return "M3U";
-        }
-
-        protected override string Extension
-        {
-            get { return ".m3u"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)
@@ -34,18 +24,8 @@ namespace SonoSaver.eto.Export2Text
     /// </summary>
     public class Export2TextM3UExtended : Export2TextBase
     {
-        public Export2TextM3UExtended(FormMain formMain) : base(formMain)
+        public Export2TextM3UExtended(FormMain formMain) : base(formMain, "M3U extended", ".m3u")
         {
-        }
-
-        public override string ToString()
-        {
-            return "M3U extended";
-        }
-
-        protected override string Extension
-        {
-            get { return ".m3u"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)
@@ -66,18 +46,8 @@ namespace SonoSaver.eto.Export2Text
     /// </summary>
     public class Export2TextPLS : Export2TextBase
     {
-        public Export2TextPLS(FormMain formMain) : base(formMain)
+        public Export2TextPLS(FormMain formMain) : base(formMain, "PLS", ".pls")
         {
-        }
-
-        public override string ToString()
-        {
-            return "PLS";
-        }
-
-        protected override string Extension
-        {
-            get { return ".pls"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)

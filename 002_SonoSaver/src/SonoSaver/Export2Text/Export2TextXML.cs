@@ -10,18 +10,8 @@ namespace SonoSaver.eto.Export2Text
     /// </summary>
     public class Export2TextWPL : Export2TextBase
     {
-        public Export2TextWPL(FormMain formMain) : base(formMain)
+        public Export2TextWPL(FormMain formMain) : base(formMain, "WPL", ".wpl")
         {
-        }
-
-        public override string ToString()
-        {
-            return "WPL";
-        }
-
-        protected override string Extension
-        {
-            get { return ".wpl"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)
@@ -46,18 +36,8 @@ namespace SonoSaver.eto.Export2Text
     {
         private static readonly XNamespace m_ss = "urn:schemas-microsoft-com:office:spreadsheet";
 
-        public Export2TextXMLExcel(FormMain formMain) : base(formMain)
+        public Export2TextXMLExcel(FormMain formMain) : base(formMain, "Excel XML", ".xml")
         {
-        }
-
-        public override string ToString()
-        {
-            return "Excel XML";
-        }
-
-        protected override string Extension
-        {
-            get { return ".xml"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)
@@ -97,18 +77,8 @@ namespace SonoSaver.eto.Export2Text
         private static readonly XNamespace m_upnp = "urn:schemas-upnp-org:metadata-1-0/upnp/";
         private static readonly XNamespace m_r = "urn:schemas-rinconnetworks-com:metadata-1-0/";
 
-        public Export2TextXMLDidl(FormMain formMain) : base(formMain)
+        public Export2TextXMLDidl(FormMain formMain) : base(formMain, "DIDL-Lite XML", ".xml")
         {
-        }
-
-        public override string ToString()
-        {
-            return "DIDL-Lite XML";
-        }
-
-        protected override string Extension
-        {
-            get { return ".xml"; }
         }
 
         protected override string Export(string playlistName, List<DataSetSonos.TrackRow> tracks)

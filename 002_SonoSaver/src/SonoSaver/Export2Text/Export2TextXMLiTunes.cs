@@ -17,23 +17,13 @@ namespace SonoSaver.eto.Export2Text
         private XElement m_playlists;
         private Dictionary<string, int> m_trackIds;
 
-        public Export2TextXMLiTunes(FormMain formMain) : base(formMain)
+        public Export2TextXMLiTunes(FormMain formMain) : base(formMain, "iTunes XML", ".xml")
         {
-        }
-
-        public override string ToString()
-        {
-            return "iTunes XML";
         }
 
         public override bool ContainsMultiplePlaylists
         {
             get { return true; }
-        }
-
-        protected override string Extension
-        {
-            get { return ".xml"; }
         }
 
         /// <summary>Adds the playlist to the library and returns the whole library.</summary>
@@ -79,13 +69,6 @@ namespace SonoSaver.eto.Export2Text
                     BuildDict(("Major Version", 1), ("Minor Version", 1), ("Tracks", m_tracks), ("Playlists", m_playlists))));
 
             return ToXml(document);
-        }
-
-        public override string SavePlaylist(string playlistName, string content, out bool isOverwritten)
-        {
-            string fileName = base.SavePlaylist(playlistName, content, out isOverwritten);
-            m_libraryOptions = null; // the library is written: the next export starts a new one
-            return fileName;
         }
 
         /// <summary>A local file as file URL, other tracks as exported by the other formats.</summary>

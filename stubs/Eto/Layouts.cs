@@ -121,15 +121,24 @@ namespace Eto.Forms
         public static implicit operator StackLayoutItem(Control control) => new StackLayoutItem { Control = control };
     }
 
-    public class StackLayoutItemCollection : Collection<StackLayoutItem>
+    /// <summary>Items of a layout: every change lays the layout out again; Prepare completes an item as it is put in.</summary>
+    public abstract class LayoutItemCollection<T> : Collection<T>
+    {
+        internal abstract void Sync();
+        internal virtual T Prepare(T item) => item;
+
+        protected override void InsertItem(int index, T item) { base.InsertItem(index, Prepare(item)); Sync(); }
+        protected override void RemoveItem(int index) { base.RemoveItem(index); Sync(); }
+        protected override void SetItem(int index, T item) { base.SetItem(index, Prepare(item)); Sync(); }
+        protected override void ClearItems() { base.ClearItems(); Sync(); }
+    }
+
+    public class StackLayoutItemCollection : LayoutItemCollection<StackLayoutItem>
     {
         readonly StackLayout owner;
         internal StackLayoutItemCollection(StackLayout owner) { this.owner = owner; }
 
-        protected override void InsertItem(int index, StackLayoutItem item) { base.InsertItem(index, item); owner.Sync(); }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); owner.Sync(); }
-        protected override void SetItem(int index, StackLayoutItem item) { base.SetItem(index, item); owner.Sync(); }
-        protected override void ClearItems() { base.ClearItems(); owner.Sync(); }
+        internal override void Sync() => owner.Sync();
     }
 
     /// <summary>Base of the layouts: keeps Parent and native children in line with the controls it lays out.</summary>
@@ -305,27 +314,19 @@ namespace Eto.Forms
         public static implicit operator TableCell(Control control) => new TableCell { Control = control };
     }
 
-    public class TableCellCollection : Collection<TableCell>
+    public class TableCellCollection : LayoutItemCollection<TableCell>
     {
         readonly TableRow row;
         internal TableCellCollection(TableRow row) { this.row = row; }
 
-        protected override void InsertItem(int index, TableCell item)
+        internal override void Sync() => row.Owner?.Sync();
+
+        internal override TableCell Prepare(TableCell item)
         {
             item = item ?? new TableCell { ScaleWidth = true };   // an empty cell takes free width
             item.Row = row;
-            base.InsertItem(index, item);
-            row.Owner?.Sync();
+            return item;
         }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); row.Owner?.Sync(); }
-        protected override void SetItem(int index, TableCell item)
-        {
-            item = item ?? new TableCell { ScaleWidth = true };
-            item.Row = row;
-            base.SetItem(index, item);
-            row.Owner?.Sync();
-        }
-        protected override void ClearItems() { base.ClearItems(); row.Owner?.Sync(); }
     }
 
     public class TableRow
@@ -345,27 +346,19 @@ namespace Eto.Forms
         public static implicit operator TableRow(Control control) => new TableRow(control);
     }
 
-    public class TableRowCollection : Collection<TableRow>
+    public class TableRowCollection : LayoutItemCollection<TableRow>
     {
         readonly TableLayout owner;
         internal TableRowCollection(TableLayout owner) { this.owner = owner; }
 
-        protected override void InsertItem(int index, TableRow item)
+        internal override void Sync() => owner.Sync();
+
+        internal override TableRow Prepare(TableRow item)
         {
             item = item ?? new TableRow { ScaleHeight = true };   // an empty row takes free height
             item.Owner = owner;
-            base.InsertItem(index, item);
-            owner.Sync();
+            return item;
         }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); owner.Sync(); }
-        protected override void SetItem(int index, TableRow item)
-        {
-            item = item ?? new TableRow { ScaleHeight = true };
-            item.Owner = owner;
-            base.SetItem(index, item);
-            owner.Sync();
-        }
-        protected override void ClearItems() { base.ClearItems(); owner.Sync(); }
     }
 
     /// <summary>Controls in rows and columns; cells are filled by their control.</summary>

@@ -122,7 +122,12 @@ namespace Eto.Forms
         /// <summary>Raised once the window has been closed (handlers in the order they were added).</summary>
         public event EventHandler<EventArgs> Closed;
 
-        public void Close() => NativeForm.Close();
+        /// <summary>Closes the window, a disabled one too (Mono's WinForms ignores Close on a disabled form).</summary>
+        public void Close()
+        {
+            NativeForm.Enabled = true;
+            NativeForm.Close();
+        }
 
         /// <summary>Before showing: a window without a set ClientSize takes its content's size.</summary>
         internal void BeforeLoad()

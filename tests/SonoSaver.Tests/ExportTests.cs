@@ -41,7 +41,7 @@ namespace SonoSaver.Tests
             return dataSet;
         }
 
-        private static DataSetSonos.TrackRow AddTrack(DataSetSonos dataSet, string id, string title, string creator, string album, string location, string duration, int trackNumber)
+        internal static DataSetSonos.TrackRow AddTrack(DataSetSonos dataSet, string id, string title, string creator, string album, string location, string duration, int trackNumber)
         {
             XNamespace didl = "urn:schemas-upnp-org:metadata-1-0/DIDL-Lite/";
             XNamespace dc = "http://purl.org/dc/elements/1.1/";

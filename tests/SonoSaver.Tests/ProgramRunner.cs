@@ -43,12 +43,24 @@ namespace SonoSaver.Tests
             return starts;
         }
 
-        public static void Run(string[] args, Action<SWF.Form, eto.FormMain> whileOpen)
+        /// <param name="settings">key, value, key, value ... saved before the start</param>
+        public static void Run(string[] args, Action<SWF.Form, eto.FormMain> whileOpen, params string[] settings)
         {
             iMessageBox.m_ThrowExceptionInsteadMessageBox = true;
             CSettings.SetValue("Zones", ControlHelper.ConvertToString(new List<string> { NoSpeakerZone }));
             CSettings.SetValue("AutoCheckUpdate", false);
+            // the search for speakers (also after each scan that finds some) goes to this machine, not to the multicast address
+            CSettings.SetValue("DiscoveryAddress", "127.0.0.1");
+            for (int i = 0; i < settings.Length; i += 2)
+            {
+                CSettings.SetValue(settings[i], settings[i + 1]);
+            }
             CSettings.SaveSettings();
+            // what a new process knows of the speakers: nothing
+            Sonos.Discovery.Zones.Clear();
+            Sonos.Discovery.ZoneGroups.Clear();
+            Sonos.Discovery.SonosSystems.Clear();
+            Sonos.QueryDevice.Playlists.Clear();
             // a new start knows only the settings file
             typeof(CSettings).GetField("m_dataSetSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new DataSetSettings());
 
@@ -102,6 +114,20 @@ namespace SonoSaver.Tests
         public static T OnUi<T>(SWF.Control control, Func<T> func)
         {
             return (T)control.Invoke(func);
+        }
+
+        /// <summary>Waits until the user can click that control of the window, and returns its native control.</summary>
+        public static SWF.Control WaitUntilEnabled(SWF.Form form, eto.FormMain formMain, string name)
+        {
+            var control = GetField<Eto.Forms.Control>(formMain, name).NativeControl;
+            return WaitFor(() => OnUi(form, () => control.Enabled && control.Visible ? control : null));
+        }
+
+        /// <summary>Clicks that button of the window as a user does, once it can be clicked.</summary>
+        public static void Click(SWF.Form form, eto.FormMain formMain, string name)
+        {
+            var control = WaitUntilEnabled(form, formMain, name);
+            OnUi(form, () => typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty }));
         }
 
         public static T GetField<T>(object owner, string name)

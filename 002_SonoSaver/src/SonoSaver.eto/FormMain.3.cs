@@ -155,7 +155,7 @@ namespace SonoSaver.eto
 						{
 							if (string.IsNullOrEmpty(m_lic.SonosID) || !m_lic.SonosIDs.Contains(m_sonosID, StringComparer.InvariantCultureIgnoreCase))
 							{
-								message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), tracks.Length - trackCount - 1);
+								message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), tracks.Length - trackCount);
 								worker.ReportProgress(-1, message);
 								break;
 							}

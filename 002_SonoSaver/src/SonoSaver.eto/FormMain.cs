@@ -169,6 +169,12 @@ namespace SonoSaver.eto
                         else
                         {
                             ReportProgress(worker, GetMessageText("msgDiscoverSonos"));
+                            // the address the search is sent to, the SSDP multicast address unless Settings.xml names another
+                            if (CSettings.GetValue("DiscoveryAddress") == null)
+                            {
+                                CSettings.SetValue("DiscoveryAddress", Discovery.BroadcastIP);
+                            }
+                            Discovery.BroadcastIP = CSettings.GetValue("DiscoveryAddress");
                             Discovery.Discover(m_discoverTimeout);
 
                             if (Discovery.Zones.Count == 0)

@@ -22,6 +22,7 @@ namespace Sonos
 		private static List<SonosSystem>		m_sonosSystems 	= new List<SonosSystem>();
 	
 		public static TimeSpan TimeOut 				{ get { return m_timeout; } 	set { m_timeout = value; } }
+		public static string BroadcastIP 			{ get { return m_broadcastIP; } 	set { m_broadcastIP = value; } }
 		public static List<Zone> Zones 				{ get { return m_zones; } 		set { m_zones = value; } }
 		public static List<ZoneGroup> ZoneGroups 	{ get { return m_zoneGroups; } 	set { m_zoneGroups = value; } }
 		public static List<SonosSystem> SonosSystems { get { return m_sonosSystems; } 	set { m_sonosSystems = value; } }

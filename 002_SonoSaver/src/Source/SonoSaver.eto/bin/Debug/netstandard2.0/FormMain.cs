@@ -373,7 +373,7 @@ namespace SonoSaver.eto
         if (itemNo >= 20)
           if (string.IsNullOrEmpty(m_lic.SonosID) || !m_lic.SonosIDs.Contains(m_sonosID, StringComparer.InvariantCultureIgnoreCase))
           {
-            string message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), (elements.Count - itemNo - 1));
+            string message = string.Format(GetMessageText("msgUnregisteredVersionSkippingTracks"), (elements.Count - itemNo));
             worker.ReportProgress(-1, message);
             break;
           }

@@ -127,7 +127,13 @@ namespace SonoSaver.Tests
         public static void Click(SWF.Form form, eto.FormMain formMain, string name)
         {
             var control = WaitUntilEnabled(form, formMain, name);
-            OnUi(form, () => typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty }));
+            OnUi(form, () => { ClickNative(control); return true; });
+        }
+
+        /// <summary>The click of the user on a native control (what its handler throws comes as TargetInvocationException).</summary>
+        public static void ClickNative(SWF.Control control)
+        {
+            typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
         public static T GetField<T>(object owner, string name)

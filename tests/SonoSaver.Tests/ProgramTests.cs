@@ -74,8 +74,7 @@ namespace SonoSaver.Tests
                 key.Text = "this is no key";
                 Assert.True(useKey.Enabled);
                 // the click of the user
-                var click = typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
-                var refused = Assert.Throws<TargetInvocationException>(() => click.Invoke(useKey, new object[] { EventArgs.Empty }));
+                var refused = Assert.Throws<TargetInvocationException>(() => ProgramRunner.ClickNative(useKey));
                 Assert.Equal("Decryption of string 'this is no key' failed!", refused.InnerException.Message);
             }
             Assert.Equal(string.Empty, lic.UserName);

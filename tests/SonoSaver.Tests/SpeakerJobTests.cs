@@ -137,7 +137,7 @@ namespace SonoSaver.Tests
                     {
                         ProgramRunner.AllControls(dialog).OfType<SWF.TextBox>().Single().Text = address;
                         var add = ProgramRunner.AllControls(dialog).Single(c => c.Text == "Add speaker");
-                        try { typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(add, new object[] { EventArgs.Empty }); }
+                        try { ProgramRunner.ClickNative(add); }
                         catch (TargetInvocationException ex) { return ex.InnerException.Message; }
                         return null;
                     });

@@ -170,11 +170,8 @@ namespace SonoSaver.eto
                         {
                             ReportProgress(worker, GetMessageText("msgDiscoverSonos"));
                             // the address the search is sent to, the SSDP multicast address unless Settings.xml names another
-                            if (CSettings.GetValue("DiscoveryAddress") == null)
-                            {
-                                CSettings.SetValue("DiscoveryAddress", Discovery.BroadcastIP);
-                            }
-                            Discovery.BroadcastIP = CSettings.GetValue("DiscoveryAddress");
+                            Discovery.BroadcastIP = CSettings.GetValue("DiscoveryAddress") ?? Discovery.BroadcastIP;
+                            CSettings.SetValue("DiscoveryAddress", Discovery.BroadcastIP);
                             Discovery.Discover(m_discoverTimeout);
 
                             if (Discovery.Zones.Count == 0)

@@ -80,5 +80,35 @@ namespace SonoSaver.Tests
             Assert.Equal(string.Empty, lic.UserName);
             Assert.True(string.IsNullOrEmpty(CSettings.GetValue("KeyFile")));
         }
+
+        [Fact]
+        public void UpdateCheckNamesNewOrLatestVersion()
+        {
+            string site = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SonoSaver.UpdateSite");
+            string versionFile = System.IO.Path.Combine(site, "JS", "Version.js");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(versionFile));
+            string version = Func.GetVersionString(typeof(FormMain).Assembly);
+
+            ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
+            {
+                ProgramRunner.WaitForText(form, "Scan network for Sonos");
+                var checkNow = ProgramRunner.OnUi(form, () => form.MainMenuStrip.Items.OfType<SWF.ToolStripMenuItem>()
+                    .SelectMany(menu => menu.DropDownItems.OfType<SWF.ToolStripItem>()).Single(item => item.Text == "Check for update now"));
+                // File > Check for update now, as the user clicks it; the message shown comes as an exception
+                Func<string> check = () => ProgramRunner.OnUi(form, () =>
+                {
+                    try { checkNow.PerformClick(); return null; }
+                    catch (Exception ex) { return ex.Message; }
+                });
+
+                System.IO.File.WriteAllText(versionFile, "var version = \"9.9.0\";");
+                string newVersion = check();
+                Assert.Contains("Your version:\t" + version + "\r\nOnline version:\t9.9.0", newVersion);
+                Assert.EndsWith("Would you like to visit the website now?", newVersion);
+
+                System.IO.File.WriteAllText(versionFile, "var version = \"" + version + "\";");
+                Assert.Equal("This version is the latest version.", check());
+            }, "UpdateSite", new Uri(site).AbsoluteUri + "/");
+        }
     }
 }

@@ -152,12 +152,14 @@ namespace SonoSaver.eto
 
         private bool CheckForUpdate(bool showMsgIfUsingLatestVersion)
         {
+            string updateSite = CSettings.GetValue("UpdateSite") ?? "https://downloads.example/";
+            CSettings.SetValue("UpdateSite", updateSite);
             using (WebClient web = new WebClient())
             {
                 string lastDownloadedVersion = null;
                 try
                 {
-                    lastDownloadedVersion = web.DownloadString("https://downloads.example/JS/Version.js");
+                    lastDownloadedVersion = web.DownloadString(updateSite + "JS/Version.js");
                 }
                 catch { }
                 if (!string.IsNullOrEmpty(lastDownloadedVersion))
@@ -186,7 +188,7 @@ namespace SonoSaver.eto
                                         string setupFile = Path.Combine(setupPath, "SonoSaverSetup.msi");
                                         try
                                         {
-                                            web.DownloadFile("https://downloads.example/Downloads/SonoSaverSetup.msi", setupFile);
+                                            web.DownloadFile(updateSite + "Downloads/SonoSaverSetup.msi", setupFile);
                                             string targetFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                                             System.Diagnostics.Process.Start(setupFile, "TARGETDIR=\"" + targetFolder + "\" UPDATE=1 /passive"); // Begin the Setup application and close this window
                                             Application.Instance.Quit();
@@ -212,7 +214,7 @@ namespace SonoSaver.eto
 
                             if (openSite)
                             {
-                                System.Diagnostics.Process.Start("https://downloads.example/index.html#downloads");
+                                System.Diagnostics.Process.Start(updateSite + "index.html#downloads");
                             }
                         }
                         else if (showMsgIfUsingLatestVersion)

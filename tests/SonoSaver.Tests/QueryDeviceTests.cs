@@ -114,6 +114,10 @@ namespace SonoSaver.Tests
                 Assert.Equal(2, TestSpeaker.CountItems(QueryDevice.GetByIdString(zone, "SQ:2")));
                 // an unknown object: the speaker answers with an error
                 Assert.Null(QueryDevice.AddURIToSavedQueue(zone, "SQ:9", uris[1]));
+
+                // a title and a URI with characters that XML escapes
+                Assert.Equal("SQ:3", QueryDevice.CreateSavedQueue(zone, "Rock & Roll", "x-sonos-spotify:spotify%3atrack%3a1?sid=12&flags=8224").assignedObjectID);
+                Assert.Contains("<dc:title>Rock &amp; Roll</dc:title>", QueryDevice.GetByIdString(zone, "SQ:"));
             }
         }
     }

@@ -19,6 +19,7 @@ namespace SonoSaver.Tests
         {
             var assembly = typeof(eto.FormMain).Assembly; // version 1.0.0.0
             Assert.True(Func.IsVersionHigher(assembly, "1.1.0"));
+            Assert.True(Func.IsVersionHigher(assembly, "2.0"));
             Assert.False(Func.IsVersionHigher(assembly, "1.0.0"));
             Assert.False(Func.IsVersionHigher(assembly, "no version"));
 

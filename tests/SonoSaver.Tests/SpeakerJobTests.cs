@@ -195,6 +195,16 @@ namespace SonoSaver.Tests
                     ProgramRunner.Click(form, formMain, "ctrlBtnStartBackup");
                     ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnStartBackup");
                     Assert.Equal(2, ReadBackups(file).Count);
+
+                    // the speaker answers no call for 20 s: the backup is cancelled, nothing more is loaded or written
+                    object speakerLock = typeof(Speaker).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker);
+                    lock (speakerLock)
+                    {
+                        ProgramRunner.Click(form, formMain, "ctrlBtnStartBackup");
+                        ProgramRunner.WaitFor(() => LogText(form, formMain).Contains("took longer than 20s --> cancelling.") ? string.Empty : null);
+                    }
+                    System.Threading.Thread.Sleep(2000);
+                    Assert.Equal(2, ReadBackups(file).Count);
                 }, "Zones", Zones(speaker), "FormMain_ctrlPlaylists", Selection("SQ:1", "SQ:2", "SQ:3"));
             }
         }
@@ -239,7 +249,7 @@ namespace SonoSaver.Tests
         [Fact]
         public void ExportWritesTheChosenColumns()
         {
-            using (var speaker = TestSpeaker.Start("127.0.0.27", TestSpeaker.Data("Living Room", ("Evening", 2))))
+            using (var speaker = TestSpeaker.Start("127.0.0.27", TestSpeaker.Data("Living Room", ("Evening", 2), ("Silence", 0))))
             {
                 ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
                 {
@@ -254,7 +264,13 @@ namespace SonoSaver.Tests
 
                     Assert.Equal(new[] { "\"Titel\",\"Artist\"", "\"Evening 1\",\"Artist\"", "\"Evening 2\",\"Artist\"" },
                         File.ReadAllLines(Path.Combine(m_folder, "Evening.csv")));
-                }, "Zones", Zones(speaker), "FormMain_ctrlPlaylistsExport", Selection("SQ:1"), "m_selectedCsvColumns", "Title\u001ETitel\u001DCreator\u001EArtist");
+
+                    // one file for all playlists, saved though the last one is empty
+                    ProgramRunner.OnUi(form, () => ProgramRunner.GetField<DropDown>(formMain, "ctrlExportType").SelectedKey = "iTunes XML");
+                    ProgramRunner.Click(form, formMain, "ctrlBtnStartExport");
+                    ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnStartExport");
+                    Assert.Contains("<string>Evening 2</string>", File.ReadAllText(Path.Combine(m_folder, "Evening.xml")));
+                }, "Zones", Zones(speaker), "FormMain_ctrlPlaylistsExport", Selection("SQ:1", "SQ:2"), "m_selectedCsvColumns", "Title\u001ETitel\u001DCreator\u001EArtist");
             }
         }
     }

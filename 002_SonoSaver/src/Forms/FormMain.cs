@@ -17,15 +17,15 @@ namespace SonoSaver.eto
         {
             Data.DataSetSonos backupData = m_dataSetsSonos.Where(d => d.DataSetName == e.Row.Id).FirstOrDefault();
 
-            backupData.Playlist.PlaylistRowChanged -= RestorePlaylist_PlaylistRowChanged;
             if (backupData != null)
             {
+                backupData.Playlist.PlaylistRowChanged -= RestorePlaylist_PlaylistRowChanged;
                 foreach (var row in backupData.Playlist.Rows)
                     ((Data.DataSetSonos.PlaylistRow)row).Selected = e.Row.Selected;
 
                 ctrlBackupContent.ReloadData();
+                backupData.Playlist.PlaylistRowChanged += RestorePlaylist_PlaylistRowChanged;
             }
-            backupData.Playlist.PlaylistRowChanged += RestorePlaylist_PlaylistRowChanged;
             if (CurrentStep == Step.Restore_Selection)
                 ctrlBtnNext.Enabled = GetSelectedPlaylists(ctrlBackupContent).Count > 0;
         }
@@ -333,6 +333,8 @@ namespace SonoSaver.eto
             m_dataSetSonos.Playlist.Clear();
             foreach (var row in playlistRows)
             {
+                if (worker.CancellationPending)
+                    break; // loading timeout: the timer's Elapsed handler has disposed the timer and ended the backup
                 try
                 {
                     string message = string.Format(GetMessageText("msgLoadingTracks"), row.Name);
@@ -356,11 +358,15 @@ namespace SonoSaver.eto
                     continue;
                 }
             }
-            timer.Dispose();
+            e.Cancel = worker.CancellationPending;
+            if (!e.Cancel)
+                timer.Dispose();
 
         }
         private void BackupWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Cancelled)
+                return; // loading timeout: logged and controls enabled again by the timer's Elapsed handler
             string info;
             try
             {

@@ -665,8 +665,8 @@ namespace Sonos
 
         public static (string assignedObjectID, string newUpdateID) CreateSavedQueue(string zone, string title, string enqueuedURI = null)
         {
-            Hashtable request = new Hashtable { { "Title", title }, { "ObjectID", string.Empty }, 
-                { "EnqueuedURI", enqueuedURI }, { "EnqueuedURIMetaData", string.Empty } };
+            Hashtable request = new Hashtable { { "Title", HttpUtility.HtmlEncode(title) }, { "ObjectID", string.Empty }, 
+                { "EnqueuedURI", HttpUtility.HtmlEncode(enqueuedURI) }, { "EnqueuedURIMetaData", string.Empty } };
 
             XmlDocument resp = QueryDevice.SendAVTransportCommand(zone, "CreateSavedQueue", request);
 

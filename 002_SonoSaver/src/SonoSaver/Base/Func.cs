@@ -15,12 +15,11 @@ namespace SonoSaver.Base {
 
         public static bool IsVersionHigher(Assembly assembly, string sVersionToCompare) {
             bool result = false;
-            sVersionToCompare = sVersionToCompare.Replace(".", "0");
-            string version = GetVersionString(assembly).Replace(".", "0");
+            string version = GetVersionString(assembly);
 
-            long versionToCompare = 0;
-            long currentVersion = 0;
-            if (long.TryParse(sVersionToCompare, out versionToCompare) && long.TryParse(version, out currentVersion)) {
+            Version versionToCompare;
+            Version currentVersion;
+            if (Version.TryParse(sVersionToCompare, out versionToCompare) && Version.TryParse(version, out currentVersion)) {
                 result = versionToCompare > currentVersion;
             }
             return result;

@@ -37,6 +37,8 @@ namespace SonoSaver.eto
           var selectedPlaylists = GetSelectedPlaylists(ctrlPlaylists);
 
           int percentage = 0;
+          string unsavedContent = null; // format with multiple playlists: content not saved yet, ending with unsavedPlaylist
+          DataSetSonos.PlaylistRow unsavedPlaylist = null;
           foreach (var playlist in selectedPlaylists)
           {
             try
@@ -59,10 +61,13 @@ namespace SonoSaver.eto
                 string content = export2Text.ExportPlaylist(playlist, m_dataSetSonos.PlaylistTrack.DefaultView, exportOptions);
                 if (export2Text.ContainsMultiplePlaylists && playlist != selectedPlaylists[selectedPlaylists.Count - 1])
                 {
+                  unsavedContent = content;
+                  unsavedPlaylist = playlist;
                   continue;
                 }
                 else
                 {
+                  unsavedContent = null;
                   bool isOverwritten;
                   string fullFilename = export2Text.SavePlaylist(playlist.Name, content, out isOverwritten);
                   message = string.Format(GetMessageText(isOverwritten ? "msgOverwritingExportFile" : "msgWritingExportFile"), fullFilename);
@@ -77,6 +82,22 @@ namespace SonoSaver.eto
             }
 
             worker.ReportProgress(-1, string.Empty);
+          }
+
+          if (unsavedContent != null)
+          {
+            // the last selected playlist was empty or failed to load: save the content of the playlists before
+            try
+            {
+              bool isOverwritten;
+              string fullFilename = export2Text.SavePlaylist(unsavedPlaylist.Name, unsavedContent, out isOverwritten);
+              worker.ReportProgress(percentage, string.Format(GetMessageText(isOverwritten ? "msgOverwritingExportFile" : "msgWritingExportFile"), fullFilename));
+              dataExported = true;
+            }
+            catch (Exception ex)
+            {
+              worker.ReportProgress(-1, ex);
+            }
           }
 
           m_dataSetSonos.Clear();

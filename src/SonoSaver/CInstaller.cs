@@ -20,9 +20,9 @@ namespace SonoSaver
         {
             try
             {
-                String p = Context.Parameters["assemblypath"];
-                Directory.SetCurrentDirectory(Path.GetDirectoryName(p));
-                Process.Start(p);
+                String assemblyPath = Context.Parameters["assemblypath"];
+                Directory.SetCurrentDirectory(Path.GetDirectoryName(assemblyPath));
+                Process.Start(assemblyPath);
             }
             catch (Exception exc)
             {

@@ -12,9 +12,9 @@ namespace SonoSaver
         private static void Main(string[] args)
         {
             var arglist = new List<string>();
-            foreach (var ss in args)
+            foreach (var arg in args)
             {
-                arglist.Add(ss.ToLower());
+                arglist.Add(arg.ToLower());
             }
             if (arglist.Contains("/de")) Translation.Language = "de";
             else if (arglist.Contains("/en")) Translation.Language = "en";

@@ -396,8 +396,8 @@ namespace Sonos
             {
                 string host = String.Format("{0}://{1}:{2}", zoneURI.Scheme, zoneURI.Host, zoneURI.Port);
                 string servicePath = "/" + path + "/Control";
-                string[] temps = path.Split('/');
-                string className = temps[temps.Length - 1];
+                string[] pathParts = path.Split('/');
+                string className = pathParts[pathParts.Length - 1];
                 string intent = @"urn:schemas-upnp-org:service:" + className + ":1#" + command;
                 string messageBody = "<u:" + command + " xmlns:u=\"urn:schemas-upnp-org:service:" + className + ":1\">" +
                     commandParameters + "</u:" + command + ">";

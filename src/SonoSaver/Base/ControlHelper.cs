@@ -34,32 +34,32 @@ namespace SonoSaver.Base {
                     if (!onlyWithID || !string.IsNullOrEmpty(menuItem.ID)) {
                         result.Add(menuItem);
                     }
-                    ISubmenu isubmenu = menuItem as ISubmenu;
-                    if (isubmenu != null) {
-                        result.AddRange(ControlHelper.GetAllMenuItems(isubmenu.Items, onlyWithID));
+                    ISubmenu submenu = menuItem as ISubmenu;
+                    if (submenu != null) {
+                        result.AddRange(ControlHelper.GetAllMenuItems(submenu.Items, onlyWithID));
                     }
                 }
             }
             return result;
         }
         public static string BuildControlUniqueName(Control ctrl, Window parentWindow = null, bool forTranslate = false) {
-            List<Type> list = new List<Type>();
+            List<Type> typesToSkip = new List<Type>();
             if (forTranslate) {
-                list.Add(typeof(TabPage));
+                typesToSkip.Add(typeof(TabPage));
             }
-            string text = ctrl.ID;
+            string name = ctrl.ID;
             Control control = ctrl.Parent;
             Window window = (parentWindow != null) ? parentWindow : ctrl.ParentWindow;
             while (control != null && control != window) {
-                if (!list.Contains(control.GetType()) && !string.IsNullOrEmpty(control.ID)) {
-                    text = control.ID + "_" + text;
+                if (!typesToSkip.Contains(control.GetType()) && !string.IsNullOrEmpty(control.ID)) {
+                    name = control.ID + "_" + name;
                 }
                 control = control.Parent;
             }
             if (window != null) {
-                text = window.ID + "_" + text;
+                name = window.ID + "_" + name;
             }
-            return text;
+            return name;
         }
 
         public static bool SetPropertyValue(Control control, string propertyName, string propertyValue) {
@@ -157,7 +157,7 @@ namespace SonoSaver.Base {
         }
 
         public static void Translate(Window window) {
-            List<Type> list = new List<Type>
+            List<Type> typesToTranslate = new List<Type>
             {
                 typeof(Label),
                 typeof(LinkButton),
@@ -168,7 +168,7 @@ namespace SonoSaver.Base {
                 typeof(TabPage),
                 typeof(FilePicker)
             };
-            List<Control> allControls = ControlHelper.GetAllControls(window, list);
+            List<Control> allControls = ControlHelper.GetAllControls(window, typesToTranslate);
             allControls.Add(window);
             foreach (Control ctrl in allControls) {
                 ControlHelper.TranslateControl(ctrl, null);
@@ -214,9 +214,9 @@ namespace SonoSaver.Base {
                 return;
             }
 
-            string text2 = ControlHelper.GetMessageText(key);
-            if (!string.IsNullOrEmpty(text2)) {
-                ControlHelper.SetText(ctrl, text2);
+            string messageText = ControlHelper.GetMessageText(key);
+            if (!string.IsNullOrEmpty(messageText)) {
+                ControlHelper.SetText(ctrl, messageText);
             }
         }
         public static void SetText(object ctrl, string text) {
@@ -252,22 +252,22 @@ namespace SonoSaver.Base {
         }
 
         public static void GeneriereTranslateTexte(Window window) {
-            List<Type> list = new List<Type>
+            List<Type> typesToTranslate = new List<Type>
             {
                     typeof(Label), typeof(LinkButton), typeof(CheckBox), typeof(GroupBox), typeof(Button), typeof(TabPage)
             };
-            List<Control> allControls = ControlHelper.GetAllControls(window, list);
+            List<Control> allControls = ControlHelper.GetAllControls(window, typesToTranslate);
             allControls.Insert(0, window);
-            string text = string.Empty;
+            string messages = string.Empty;
             foreach (Control ctrl in allControls) {
-                string t = ControlHelper.GetText(ctrl);
-                if (t.Length > 0) {
-                    string text2 = ControlHelper.BuildControlUniqueName(ctrl, window, true);
-                    string text3 = t.Contains("\n") ? "@" : string.Empty;
-                    text += "this.m_messages.Add(\"" + text2 + "\", " + text3 + "\"" + t.Replace("\"", "\\\"") + "\");" + Environment.NewLine;
+                string controlText = ControlHelper.GetText(ctrl);
+                if (controlText.Length > 0) {
+                    string key = ControlHelper.BuildControlUniqueName(ctrl, window, true);
+                    string verbatimPrefix = controlText.Contains("\n") ? "@" : string.Empty;
+                    messages += "this.m_messages.Add(\"" + key + "\", " + verbatimPrefix + "\"" + controlText.Replace("\"", "\\\"") + "\");" + Environment.NewLine;
                 }
             }
-            System.IO.File.WriteAllText("E:\\Prj\\SonoSaver\\Dev\\Messages.txt", text);
+            System.IO.File.WriteAllText("E:\\Prj\\SonoSaver\\Dev\\Messages.txt", messages);
         }
     }
 }

@@ -37,11 +37,11 @@ namespace SonoSaver.Base {
 
         public string GetMessage(string key)
         {
-            string c = String.Empty;
+            string message = String.Empty;
             if (this.m_messages.ContainsKey(key)) {
-                c = this.m_messages[key].ToString();
+                message = this.m_messages[key].ToString();
             }
-            return c;
+            return message;
         }
 
         private void InitEN()

@@ -382,8 +382,8 @@ namespace SonoSaver.eto
       nsmgr.AddNamespace("r", "urn:schemas-rinconnetworks-com:metadata-1-0/");
 
       var idParts = playlistRow.Id.Split(';');
-      var location = idParts[0];
-      var xml = Sonos.QueryDevice.GetByIdString((idParts.Length == 2) ? idParts[1] : null,location);
+      var objectId = idParts[0];
+      var xml = Sonos.QueryDevice.GetByIdString((idParts.Length == 2) ? idParts[1] : null,objectId);
 
       doc.LoadXml(Sonos.QueryDevice.SanitizeXmlString(xml));
       var elements = doc.SelectNodes("//didl:item", nsmgr);
@@ -486,18 +486,18 @@ namespace SonoSaver.eto
         Eto.Forms.TreeGridItemCollection treeGridItems = new Eto.Forms.TreeGridItemCollection();
         foreach (var dataSetSonos in m_dataSetsSonos)
         {
-          var p = m_dataTableBackups.NewPlaylistRow();
-          p.Id = dataSetSonos.DataSetName;
-          p.Selected = (m_dataTableBackups.Count == 0);
-          m_dataTableBackups.AddPlaylistRow(p);
-          var d = dataSetSonos.Info.FindByKey("Date");
-          p.Name = (d != null) ? ((DateTime)d.Value).ToString("g") : dataSetSonos.DataSetName;
+          var backupRow = m_dataTableBackups.NewPlaylistRow();
+          backupRow.Id = dataSetSonos.DataSetName;
+          backupRow.Selected = (m_dataTableBackups.Count == 0);
+          m_dataTableBackups.AddPlaylistRow(backupRow);
+          var dateRow = dataSetSonos.Info.FindByKey("Date");
+          backupRow.Name = (dateRow != null) ? ((DateTime)dateRow.Value).ToString("g") : dataSetSonos.DataSetName;
 
-          var t = new Eto.Forms.TreeGridItem(p);
-          treeGridItems.Add(t);
-          foreach (var c in dataSetSonos.Playlist)
+          var backupItem = new Eto.Forms.TreeGridItem(backupRow);
+          treeGridItems.Add(backupItem);
+          foreach (var playlistRow in dataSetSonos.Playlist)
           {
-            t.Children.Add(new Eto.Forms.TreeGridItem(c));
+            backupItem.Children.Add(new Eto.Forms.TreeGridItem(playlistRow));
           }
 
           dataSetSonos.Playlist.PlaylistRowChanged += RestorePlaylist_PlaylistRowChanged;

@@ -118,7 +118,7 @@ namespace SonoSaver.eto
             }
         }
 
-        private void ctrlLinkBtnctrlLinkBtnConnected_Click(object sender, EventArgs e)
+        private void ctrlLinkBtnConnected_Click(object sender, EventArgs e)
         {
             using (DialogAddZone dlg = new DialogAddZone())
             {
@@ -490,8 +490,8 @@ namespace SonoSaver.eto
         private void Playlist_PlaylistRowChanged(object sender, DataSetSonos.PlaylistRowChangeEvent e)
         {
             m_dataTablePlaylists.PlaylistRowChanged -= Playlist_PlaylistRowChanged;
-            string[] data = e.Row.Id.Split(';');
-            string location = data.Length == 2 ? data[1] : string.Empty;
+            string[] idParts = e.Row.Id.Split(';');
+            string location = idParts.Length == 2 ? idParts[1] : string.Empty;
 
             DataSetSonos.PlaylistRow plRow = m_dataTablePlaylists.FindById(BuildPlaylistID(PLAYLISTS_ID, location));
             if (plRow == e.Row)
@@ -518,12 +518,12 @@ namespace SonoSaver.eto
                 {
                     plRow.SetSelectedNull();
                 }
-                TreeGridItem row = (TreeGridItem)((TreeGridItemCollection)ctrlPlaylists.DataStore)
+                TreeGridItem item = (TreeGridItem)((TreeGridItemCollection)ctrlPlaylists.DataStore)
                                         .Where(i => ((object[])((TreeGridItem)i).Values)[0].Equals(plRow))
                                         .FirstOrDefault();
-                if (row != null)
+                if (item != null)
                 {
-                    ctrlPlaylists.ReloadItem(row, false);
+                    ctrlPlaylists.ReloadItem(item, false);
                 }
             }
             m_dataTablePlaylists.PlaylistRowChanged += Playlist_PlaylistRowChanged;

@@ -90,7 +90,7 @@ namespace SonoSaver.eto
         {
             if (ctrlSystems.SelectedIndex >= 0 && ctrlSystems.SelectedIndex < Sonos.Discovery.SonosSystems.Count)
             {
-                int zoneLocaction = sender == null ? ctrlZones.SelectedIndex : -1;
+                int zoneIndex = sender == null ? ctrlZones.SelectedIndex : -1;
 
                 ctrlZones.Items.Clear();
                 var ordered = Sonos.Discovery.SonosSystems[ctrlSystems.SelectedIndex].Members.Where(i => i.Coordinator != null).Select(
@@ -105,8 +105,8 @@ namespace SonoSaver.eto
                     ctrlZones.Items.AddRange(ordered);
                     if (ctrlZones.Items.Count > 0)
                     {
-                        if (zoneLocaction >= 0)
-                            ctrlZones.SelectedIndex = zoneLocaction;
+                        if (zoneIndex >= 0)
+                            ctrlZones.SelectedIndex = zoneIndex;
                         if (ctrlZones.SelectedIndex < 0)
                             ctrlZones.SelectedIndex = 0;
                     }

@@ -165,7 +165,7 @@ namespace SonoSaver.eto
             ctrlBtnNext.Click += ctrlBtnNext_Click;
             ctrlBtnBack.Click += ctrlBtnBack_Click;
 
-            ctrlLinkBtnConnected.Click += ctrlLinkBtnctrlLinkBtnConnected_Click;
+            ctrlLinkBtnConnected.Click += ctrlLinkBtnConnected_Click;
             ctrlLinkBtnName.Click += ctrlLinkBtnName_Click;
             ctrlBtnRegister.Click += ctrlBtnRegister_Click;
 
@@ -266,7 +266,7 @@ namespace SonoSaver.eto
             //lic+update check
             CheckKeyFile(true);
             var sCheckUpdate = CSettings.GetValue("AutoCheckUpdate");
-            if (!string.IsNullOrEmpty(sCheckUpdate) && bool.TryParse(sCheckUpdate, out var fTmp)) m_menuItem_AutoCheckUpdate.Checked = fTmp;
+            if (!string.IsNullOrEmpty(sCheckUpdate) && bool.TryParse(sCheckUpdate, out var autoCheckUpdate)) m_menuItem_AutoCheckUpdate.Checked = autoCheckUpdate;
             m_menuItem_AutoCheckUpdate.CheckedChanged += (sender, e) => { CSettings.SetValue("AutoCheckUpdate", m_menuItem_AutoCheckUpdate.Checked); CSettings.SaveSettings(); };
 
             foreach (Step step in Enum.GetValues(typeof(Step)))

@@ -320,7 +320,7 @@ namespace SonoSaver.eto
       if (m_dataTablePlaylists.Count > 0)
       {
         m_dataTablePlaylists
-          .Where(r => r.Id != PLAYLISTS_ID && !r.Id.StartsWith($"{PLAYLISTS_ID};"))
+          .Where(r => r.Id != PLAYLISTS_ID && !r.Id.StartsWith($"{PLAYLISTS_ID}{ID_LOCATION_SEPARATOR}"))
           .ToList()
           .ForEach(r => r.Selected = selectedIDs.Contains(r.Id));
         ctrlPlaylists.ReloadData();
@@ -335,7 +335,7 @@ namespace SonoSaver.eto
         foreach (Eto.Forms.TreeGridItem item in GetTreeGridItemsRecursive(items))
         {
           var row = (DataSetSonos.PlaylistRow)((object[])item.Values)[0];
-          if (row.Table != m_dataTableBackups && row.Id != PLAYLISTS_ID && !row.Id.StartsWith($"{PLAYLISTS_ID};") && !row.IsSelectedNull() && row.Selected)
+          if (row.Table != m_dataTableBackups && row.Id != PLAYLISTS_ID && !row.Id.StartsWith($"{PLAYLISTS_ID}{ID_LOCATION_SEPARATOR}") && !row.IsSelectedNull() && row.Selected)
             selectedPlaylists.Add(row);
         }
       }
@@ -381,7 +381,7 @@ namespace SonoSaver.eto
       nsmgr.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
       nsmgr.AddNamespace("r", "urn:schemas-rinconnetworks-com:metadata-1-0/");
 
-      var idParts = playlistRow.Id.Split(';');
+      var idParts = playlistRow.Id.Split(ID_LOCATION_SEPARATOR);
       var objectId = idParts[0];
       var xml = Sonos.QueryDevice.GetByIdString((idParts.Length == 2) ? idParts[1] : null,objectId);
 

@@ -490,7 +490,7 @@ namespace SonoSaver.eto
         private void Playlist_PlaylistRowChanged(object sender, DataSetSonos.PlaylistRowChangeEvent e)
         {
             m_dataTablePlaylists.PlaylistRowChanged -= Playlist_PlaylistRowChanged;
-            string[] idParts = e.Row.Id.Split(';');
+            string[] idParts = e.Row.Id.Split(ID_LOCATION_SEPARATOR);
             string location = idParts.Length == 2 ? idParts[1] : string.Empty;
 
             DataSetSonos.PlaylistRow plRow = m_dataTablePlaylists.FindById(BuildPlaylistID(PLAYLISTS_ID, location));

@@ -159,7 +159,7 @@ namespace SonoSaver.eto
                 string lastDownloadedVersion = null;
                 try
                 {
-                    lastDownloadedVersion = web.DownloadString(updateSite + "JS/Version.js");
+                    lastDownloadedVersion = web.DownloadString(updateSite + VERSION_JS);
                 }
                 catch { }
                 if (!string.IsNullOrEmpty(lastDownloadedVersion))
@@ -330,7 +330,7 @@ namespace SonoSaver.eto
 
         private string BuildPlaylistID(string id, string location)
         {
-            return id + (SonosSystems.Count > 1 && !string.IsNullOrEmpty(location) ? $"{';'}{location}" : string.Empty);
+            return id + (SonosSystems.Count > 1 && !string.IsNullOrEmpty(location) ? $"{ID_LOCATION_SEPARATOR}{location}" : string.Empty);
         }
     }
 }

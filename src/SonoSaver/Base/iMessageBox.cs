@@ -76,8 +76,7 @@ namespace SonoSaver.Base {
         }
         public static void ShowErrorAndExitApplication(Exception ex, string kontext) {
             ShowError(ex, kontext);
-            Application m = (Application)Application.Instance;
-            m.Quit();
+            Application.Instance.Quit();
         }
         public static void ShowErrorAndExitApplication(Exception ex) {
             iMessageBox.ShowErrorAndExitApplication(ex, "");

@@ -220,7 +220,7 @@ namespace SonoSaver.eto
           var colAndHeaderArray = s.Split(columnAndHeaderSeperator.ToCharArray());
           m_selectedCsvColumns.Add(new Eto.Forms.GridItem(colAndHeaderArray[0], colAndHeaderArray[1]));
         }
-        var selectedColumnNames = m_selectedCsvColumns.Select(c => ((object[])c.Values)[0].ToString()).ToList();
+        var selectedColumnNames = m_selectedCsvColumns.Select(c => c.Values[0].ToString()).ToList();
         m_csvColumns.Where(col => !selectedColumnNames.Contains(col)).ToList().ForEach(col => ctrlColumns.Items.Add(col));
       }
       else
@@ -334,7 +334,7 @@ namespace SonoSaver.eto
       {
         foreach (Eto.Forms.TreeGridItem item in GetTreeGridItemsRecursive(items))
         {
-          var row = (DataSetSonos.PlaylistRow)((object[])item.Values)[0];
+          var row = (DataSetSonos.PlaylistRow)item.Values[0];
           if (row.Table != m_dataTableBackups && row.Id != PLAYLISTS_ID && !row.Id.StartsWith($"{PLAYLISTS_ID}{ID_LOCATION_SEPARATOR}") && !row.IsSelectedNull() && row.Selected)
             selectedPlaylists.Add(row);
         }

@@ -43,8 +43,8 @@ namespace SonoSaver.eto
         QuitItem = quitCommand,
         AboutItem = m_menuItem_About
       };
-      { Widget item = Menu.ApplicationMenu; item.ID = "m_menuItem_File"; }
-      { Widget item = Menu.HelpMenu; item.ID = "m_menuItem_Help"; }
+      Menu.ApplicationMenu.ID = "m_menuItem_File";
+      Menu.HelpMenu.ID = "m_menuItem_Help";
 
       ctrlLayoutNavigation = new StackLayout
       {
@@ -313,8 +313,7 @@ namespace SonoSaver.eto
 
       //Export definition
       {
-        Label g = new Label { ID = "lblITunesInfo", TextColor = Colors.Black, Text = "With the iTunes XML format you'll be able to transfer your playlists to Spotify using iTunes2Spotify, another app of mine. More infos here:"  };
-        ctrlGbITunesInfo.Content = new StackLayout { Items = { g, ctrlLinkBtnITunes2Spotify } };
+        ctrlGbITunesInfo.Content = new StackLayout { Items = { new Label { ID = "lblITunesInfo", TextColor = Colors.Black, Text = "With the iTunes XML format you'll be able to transfer your playlists to Spotify using iTunes2Spotify, another app of mine. More infos here:"  }, ctrlLinkBtnITunes2Spotify } };
 
 
         ctrlLayoutExportOptions = new StackLayout
@@ -378,15 +377,15 @@ namespace SonoSaver.eto
         GroupBox gbColumns = new GroupBox
         {
           ID = "gbColumns",
-          Padding = (Padding)(m_space / 2),
+          Padding = m_space / 2,
           Text = "Available Columns",
           Content = ctrlColumns
         };
-        ctrlGbColumnsSelected.Padding = (Padding)(m_space / 2);
+        ctrlGbColumnsSelected.Padding = m_space / 2;
         ctrlGbColumnsSelected.Content = ctrlColumnsSelected;
 
-        ctrlColumnsSelected.Columns.Add(new GridColumn { ID = "columnOriginal", HeaderText = "Original Name", Editable = false, Sortable = false, DataCell = new TextBoxCell { Binding = Binding.Property((GridItem r) => ((object[])r.Values)[0].ToString()) } });
-        ctrlColumnsSelected.Columns.Add(new GridColumn { ID = "columnAlias", HeaderText = "Export Name", Editable = true, Sortable = false, DataCell = new TextBoxCell { Binding = Binding.Delegate((GridItem r) => ((object[])r.Values)[1].ToString(), (r, v) => ((object[])r.Values)[1] = v) } });
+        ctrlColumnsSelected.Columns.Add(new GridColumn { ID = "columnOriginal", HeaderText = "Original Name", Editable = false, Sortable = false, DataCell = new TextBoxCell { Binding = Binding.Property((GridItem r) => r.Values[0].ToString()) } });
+        ctrlColumnsSelected.Columns.Add(new GridColumn { ID = "columnAlias", HeaderText = "Export Name", Editable = true, Sortable = false, DataCell = new TextBoxCell { Binding = Binding.Delegate((GridItem r) => r.Values[1].ToString(), (r, v) => r.Values[1] = v) } });
 
         ctrlLayoutCsvOptions = new StackLayout
         {

@@ -54,7 +54,7 @@ namespace SonoSaver.eto
 
 			var appName = Application.Instance.Name;
 			var version = Application.Instance.Version;
-			AboutDialog f = new AboutDialog()
+			using (AboutDialog dlg = new AboutDialog()
 			{
 				Logo = new Bitmap(Properties.Resources.Logo),
 				ProgramName = appName,
@@ -64,17 +64,8 @@ namespace SonoSaver.eto
 				Developers = new string[] { "John Sample" },
 				Copyright = $"Copyright © 2020-{DateTime.Today.Year} by John Sample",
 				ProgramDescription = string.Format(GetMessageText("msgProgramDescription"), appName)
-			};
-			try
-			{
-				f.ShowDialog(this);
-			}
-			finally
-			{
-				if (f != null)
-					f.Dispose();
-			}
-
+			})
+				dlg.ShowDialog(this);
 		}
 
 		private void menuItem_Exit_Click(object sender, EventArgs e)
@@ -102,7 +93,7 @@ namespace SonoSaver.eto
 
 		private void dvCsvExport_SelectedColumnsChanged(object sender, EventArgs e)
 		{
-			var selected = string.Join($"{(char)29}", m_selectedCsvColumns.Select(c => $"{((object[])c.Values)[0]}{(char)30}{((object[])c.Values)[1]}").ToArray());
+			var selected = string.Join($"{(char)29}", m_selectedCsvColumns.Select(c => $"{c.Values[0]}{(char)30}{c.Values[1]}").ToArray());
 			CSettings.SetValue("m_selectedCsvColumns", selected);
 			CSettings.SaveSettings();
 		}
@@ -132,9 +123,7 @@ namespace SonoSaver.eto
 				var progress = 0;
 				var zoneName = Discovery.Zones.Where(z => z.Location.Equals(zoneLocation)).Select(z => z.Name).FirstOrDefault();
 				string message;
-				foreach (
-					var p in selectedPlaylists
-				)
+				foreach (var p in selectedPlaylists)
 				{
 					var name = GetPlaylistRestoreName(p);
 					var mergeWithPlaylistIds = new List<string>();
@@ -165,9 +154,7 @@ namespace SonoSaver.eto
 						trackCount++;
 						worker.ReportProgress(++progress, message);
 
-						if (!
-							QueryDevice.AddURIToQueue(zoneLocation, t.TrackRow.Location, t.TrackRow["MD"].ToString())
-						)
+						if (!QueryDevice.AddURIToQueue(zoneLocation, t.TrackRow.Location, t.TrackRow["MD"].ToString()))
 						{
 							message = string.Format(GetMessageText("msgAddTrackFail"), t.TrackRow.Title);
 
@@ -193,9 +180,7 @@ namespace SonoSaver.eto
 						var newName = $"{name} ({m_renamePostfix}{(mergeWithPlaylistIds.Count > 1 ? $" {i + 1}" : string.Empty)})";
 						message = string.Format(GetMessageText("msgRenamePlaylist"), name, newName);
 						worker.ReportProgress(-1, message);
-						if (!
-							QueryDevice.RenamePlaylist(zoneLocation, mergeWithPlaylistIds[i], newName)
-						)
+						if (!QueryDevice.RenamePlaylist(zoneLocation, mergeWithPlaylistIds[i], newName))
 						{
 							worker.ReportProgress(-1, string.Empty);
 							message = string.Format(GetMessageText("msgRenamePlaylistFailed"), name);

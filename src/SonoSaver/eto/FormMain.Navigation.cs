@@ -519,7 +519,7 @@ namespace SonoSaver.eto
                     plRow.SetSelectedNull();
                 }
                 TreeGridItem item = (TreeGridItem)((TreeGridItemCollection)ctrlPlaylists.DataStore)
-                                        .Where(i => ((object[])((TreeGridItem)i).Values)[0].Equals(plRow))
+                                        .Where(i => ((TreeGridItem)i).Values[0].Equals(plRow))
                                         .FirstOrDefault();
                 if (item != null)
                 {

@@ -39,7 +39,7 @@ namespace SonoSaver.eto
             if (!backupRow.Selected && selectedCount > 0)
                 backupRow.SetSelectedNull();
 
-            TreeGridItem item = (TreeGridItem)((TreeGridItemCollection)ctrlBackupContent.DataStore).Where(i => ((object[])((GridItem)i).Values)[0].Equals(backupRow)).FirstOrDefault();
+            TreeGridItem item = (TreeGridItem)((TreeGridItemCollection)ctrlBackupContent.DataStore).Where(i => ((GridItem)i).Values[0].Equals(backupRow)).FirstOrDefault();
             if (item != null)
                 ctrlBackupContent.ReloadItem(item, false);
             m_dataTableBackups.PlaylistRowChanged += Backups_PlaylistRowChanged;

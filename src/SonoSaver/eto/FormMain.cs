@@ -223,8 +223,8 @@ namespace SonoSaver.eto
             ctrlFilePickerBackup.FilePath = ctrlFilePickerRestore.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Func.GetApplicationNameForFileSystem(), sFileName);
             ctrlFilePickerExportFolder.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Func.GetApplicationNameForFileSystem());
 
-            ctrlRestoreNameModes.Items.Add(GetMessageText("lblPostfixOnNew"), FormMain.RestoreNameMode.PostfixOnNew.ToString());
-            ctrlRestoreNameModes.Items.Add(GetMessageText("lblRenameExisting"), FormMain.RestoreNameMode.RenameExisting.ToString());
+            ctrlRestoreNameModes.Items.Add(GetMessageText("lblPostfixOnNew"), RestoreNameMode.PostfixOnNew.ToString());
+            ctrlRestoreNameModes.Items.Add(GetMessageText("lblRenameExisting"), RestoreNameMode.RenameExisting.ToString());
             ctrlRestoreNameModes.SelectedIndexChanged += ctrlRestoreNameModes_SelectedIndexChanged;
             ctrlRestoreNameModes.SelectedIndex = 0;
 

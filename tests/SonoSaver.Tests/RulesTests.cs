@@ -9,7 +9,7 @@ using Xunit;
 namespace SonoSaver.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: Func, ControlHelper's conversions (CSettings) and the licence check.
+    /// The rules the program rests on: Func, ControlHelper's conversions (CSettings) and the licence check.
     /// </summary>
     [Collection("Program")]
     public class RulesTests

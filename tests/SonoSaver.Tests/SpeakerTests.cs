@@ -44,14 +44,14 @@ namespace SonoSaver.Tests
     }
 
     /// <summary>
-    /// The jobs that talk to a speaker, run in the program's window against speaker stand-ins.
+    /// The work with a speaker (scan, add, backup, restore, export), run in the program's window against speaker stand-ins.
     /// </summary>
     [Collection("Program")]
-    public class SpeakerJobTests : IDisposable
+    public class SpeakerTests : IDisposable
     {
-        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "SonoSaverJobTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "SonoSaverSpeakerTests_" + Guid.NewGuid().ToString("N"));
 
-        public SpeakerJobTests()
+        public SpeakerTests()
         {
             Directory.CreateDirectory(m_folder);
         }

@@ -70,34 +70,39 @@ namespace Sonos
             ArrayList resultList = new ArrayList();
 
             DateTime timeSent = DateTime.Now;
-            sock.SendTo(packet, remoteEP);
-
-            int available = 0;
-            string foundNode;
-            DateTime timeReceived;
-
-            
-            do
-            {
-                if (sock.Available > 0)
-                {
-                    available = sock.Receive(buffer);
-                    foundNode = Encoding.ASCII.GetString(buffer, 0, available).ToLower();
-                    resultList.Add(foundNode);
-                }
-
-                //get the current time
-                timeReceived = DateTime.Now;
-            }
-            while ((timeReceived.Subtract(timeSent)) < timeout);
-
-            //shutdown the socket
             try
             {
-                sock.Shutdown(SocketShutdown.Both);
+                sock.SendTo(packet, remoteEP);
+
+                int available = 0;
+                string foundNode;
+                DateTime timeReceived;
+
+            
+                do
+                {
+                    if (sock.Available > 0)
+                    {
+                        available = sock.Receive(buffer);
+                        foundNode = Encoding.ASCII.GetString(buffer, 0, available).ToLower();
+                        resultList.Add(foundNode);
+                    }
+
+                    //get the current time
+                    timeReceived = DateTime.Now;
+                }
+                while ((timeReceived.Subtract(timeSent)) < timeout);
             }
-            catch { }
-            sock.Close();
+            finally
+            {
+                //shutdown the socket
+                try
+                {
+                    sock.Shutdown(SocketShutdown.Both);
+                }
+                catch { }
+                sock.Close();
+            }
 
             //loop over the returned results to find ZonePlayer devices
             for (int index = 0; index < resultList.Count; index++)

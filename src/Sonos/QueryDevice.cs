@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml;
 using System.Xml.Linq;        
@@ -90,7 +91,7 @@ namespace Sonos
 
         private static string GetSingleNodeValue(XmlDocument resp, string nodeName, XmlNamespaceManager nsm = null)
         {
-            XmlNode node = resp.SelectSingleNode(nodeName, nsm);
+            XmlNode node = resp?.SelectSingleNode(nodeName, nsm);
             return node == null ? string.Empty : node.InnerText;
         }
    
@@ -703,20 +704,22 @@ namespace Sonos
             wr.Method = "GET";
 
             // Receive our HTTP response and get the XML back with the correct encoding
-            HttpWebResponse wresp = (HttpWebResponse)wr.GetResponse();
-            Stream WebRespStream = wresp.GetResponseStream();
-            StreamReader WebReader = new StreamReader(WebRespStream);
-            string resp = WebReader.ReadToEnd();
+            using (HttpWebResponse wresp = (HttpWebResponse)wr.GetResponse())
+            using (Stream WebRespStream = wresp.GetResponseStream())
+            using (StreamReader WebReader = new StreamReader(WebRespStream))
+            {
+                string resp = WebReader.ReadToEnd();
 
-            XmlDocument xml = new XmlDocument();
-            // Sonos screws up the xml encoding, need to strip out the bad XML chars before loading
-            xml.LoadXml(SanitizeXmlString(resp));
+                XmlDocument xml = new XmlDocument();
+                // Sonos screws up the xml encoding, need to strip out the bad XML chars before loading
+                xml.LoadXml(SanitizeXmlString(resp));
 
-            WebReader.Close();
-            WebRespStream.Close();
-            wresp.Close();            
+                WebReader.Close();
+                WebRespStream.Close();
+                wresp.Close();            
 
-            return xml;
+                return xml;
+            }
         }
         
 
@@ -806,7 +809,7 @@ namespace Sonos
             StringBuilder sb = new StringBuilder(xml.Length);
             foreach (char c in xml)
             {
-                if (XmlConvert.IsXmlChar(c))
+                if (XmlConvert.IsXmlChar(c) || char.IsSurrogate(c))
                     sb.Append(c);
             }
             return sb.ToString();
@@ -820,6 +823,8 @@ namespace Sonos
         {
             // Send input thru HtmlEncoding first
             string encodedDIDL = HttpUtility.HtmlEncode(text);
+            // A character outside the basic plane (a surrogate pair) becomes one reference
+            encodedDIDL = Regex.Replace(encodedDIDL, @"[\uD800-\uDBFF][\uDC00-\uDFFF]", m => String.Format("&#{0};", char.ConvertToUtf32(m.Value, 0)));
 
             // Swap out weird unicode chars, at http://unicode-table.com/en/#7598
             List<int> asciiList = new List<int>();

@@ -10,6 +10,7 @@ namespace Eto.Forms
     public class Application : Widget
     {
         Form mainForm;
+        readonly SynchronizationContext context;
 
         public static Application Instance { get; private set; }
 
@@ -21,6 +22,7 @@ namespace Eto.Forms
             SWF.WindowsFormsSynchronizationContext.AutoInstall = true;
             if (!(SynchronizationContext.Current is SWF.WindowsFormsSynchronizationContext))
                 SynchronizationContext.SetSynchronizationContext(new SWF.WindowsFormsSynchronizationContext());
+            context = SynchronizationContext.Current;
         }
 
         /// <summary>Name of the program (its entry assembly).</summary>
@@ -33,6 +35,9 @@ namespace Eto.Forms
 
         /// <summary>Modifier of menu shortcuts (Control here).</summary>
         public Keys CommonModifier => Keys.Control;
+
+        /// <summary>Runs the action on the thread of the application (its UI thread) and waits for it.</summary>
+        public void Invoke(Action action) => context.Send(_ => action(), null);
 
         /// <summary>Shows the form and runs the message loop until it is closed.</summary>
         public void Run(Form form)

@@ -118,6 +118,12 @@ namespace SonoSaver.Tests
                 // a title and a URI with characters that XML escapes
                 Assert.Equal("SQ:3", QueryDevice.CreateSavedQueue(zone, "Rock & Roll", "x-sonos-spotify:spotify%3atrack%3a1?sid=12&flags=8224").assignedObjectID);
                 Assert.Contains("<dc:title>Rock &amp; Roll</dc:title>", QueryDevice.GetByIdString(zone, "SQ:"));
+
+                // metadata with a character outside the basic plane is queued, saved and read back whole
+                QueryDevice.RemoveAllTracksFromQueue(zone);
+                Assert.True(QueryDevice.AddURIToQueue(zone, uris[0], "<DIDL-Lite xmlns=\"urn:schemas-upnp-org:metadata-1-0/DIDL-Lite/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><item><dc:title>Party \U0001F389</dc:title></item></DIDL-Lite>"));
+                Assert.Equal("SQ:4", QueryDevice.SaveQueue(zone, "Party"));
+                Assert.Contains("<dc:title>Party \U0001F389</dc:title>", QueryDevice.GetByIdString(zone, "SQ:4"));
             }
         }
     }

@@ -76,6 +76,11 @@ namespace SonoSaver.Tests
             return ProgramRunner.OnUi(form, () => ProgramRunner.GetField<Control>(formMain, "ctrlLog").NativeControl.Text);
         }
 
+        private static string InfoText(SWF.Form form, eto.FormMain formMain)
+        {
+            return ProgramRunner.OnUi(form, () => ProgramRunner.GetField<Control>(formMain, "ctrlInfo").NativeControl.Text);
+        }
+
         private static List<DataSetSonos.PlaylistRow> PlaylistTree(SWF.Form form, eto.FormMain formMain)
         {
             return ProgramRunner.OnUi(form, () => ProgramRunner.GetField<DataSetSonos.PlaylistDataTable>(formMain, "m_dataTablePlaylists").ToList());
@@ -235,6 +240,7 @@ namespace SonoSaver.Tests
                     ProgramRunner.Click(form, formMain, "ctrlBtnNext");
                     ProgramRunner.Click(form, formMain, "ctrlBtnNext");
                     ProgramRunner.OnUi(form, () => ProgramRunner.GetField<DropDown>(formMain, "ctrlRestoreNameModes").SelectedKey = "RenameExisting");
+                    Assert.Contains("The following existing playlist will be renamed to:" + Environment.NewLine + "- Evening (unregistered) (old)", LogText(form, formMain));
                     ProgramRunner.Click(form, formMain, "ctrlBtnStartRestore");
                     ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnStartRestore");
 
@@ -249,11 +255,15 @@ namespace SonoSaver.Tests
         [Fact]
         public void ExportWritesTheChosenColumns()
         {
-            using (var speaker = TestSpeaker.Start("127.0.0.27", TestSpeaker.Data("Living Room", ("Evening", 2), ("Silence", 0))))
+            XElement data = TestSpeaker.Data("Living Room", ("Evening", 2), ("Silence", 0));
+            using (var speaker = TestSpeaker.Start("127.0.0.27", data))
             {
                 ProgramRunner.Run(new[] { "/en" }, (form, formMain) =>
                 {
                     ProgramRunner.Click(form, formMain, "ctrlBtnExport");
+                    ProgramRunner.Click(form, formMain, "ctrlBtnReloadPlaylists");
+                    ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnReloadPlaylists");
+                    Assert.Equal("Select the playlists to export into files.", InfoText(form, formMain));
                     ProgramRunner.Click(form, formMain, "ctrlBtnNext");
                     ProgramRunner.OnUi(form, () => ProgramRunner.GetField<FilePicker>(formMain, "ctrlFilePickerExportFolder").FilePath = m_folder);
                     ProgramRunner.OnUi(form, () => ProgramRunner.GetField<DropDown>(formMain, "ctrlExportType").SelectedKey = "CSV");
@@ -270,6 +280,21 @@ namespace SonoSaver.Tests
                     ProgramRunner.Click(form, formMain, "ctrlBtnStartExport");
                     ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnStartExport");
                     Assert.Contains("<string>Evening 2</string>", File.ReadAllText(Path.Combine(m_folder, "Evening.xml")));
+
+                    // only the empty playlist: no file written, and the info says so
+                    ProgramRunner.OnUi(form, () => PlaylistTree(form, formMain).Single(r => r.Name == "Evening").Selected = false);
+                    ProgramRunner.Click(form, formMain, "ctrlBtnStartExport");
+                    ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnStartExport");
+                    Assert.Equal("There are no playlists left to export.", InfoText(form, formMain));
+
+                    // the speaker answers a playlist without an id: the reload reports the error
+                    ProgramRunner.Click(form, formMain, "ctrlBtnBack");
+                    ProgramRunner.Click(form, formMain, "ctrlBtnBack");
+                    lock (typeof(Speaker).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker))
+                        data.Add(new XElement(TestSpeaker.Didl + "container", new XElement(TestSpeaker.Dc + "title", "No id")));
+                    ProgramRunner.Click(form, formMain, "ctrlBtnReloadPlaylists");
+                    ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnReloadPlaylists");
+                    Assert.StartsWith("Error: ", InfoText(form, formMain));
                 }, "Zones", Zones(speaker), "FormMain_ctrlPlaylistsExport", Selection("SQ:1", "SQ:2"), "m_selectedCsvColumns", "Title\u001ETitel\u001DCreator\u001EArtist");
             }
         }

@@ -132,7 +132,6 @@ namespace SonoSaver.Base {
             foreach (string key in m_registeredControls.Keys) {
                 if (key.StartsWith(prefix)) {
                     ApplySettingsToControl(key);
-                    break;
                 }
             }
         }

@@ -101,6 +101,7 @@ namespace SonoSaver.eto
                                         new TableRow(new Label { ID = "lblEmail", Text = "E-Mail:" }, ctrlEmail),
                                         new TableRow(new Label { ID = "lblSonosID", Text = "Sonos IDs:" }, ctrlSonosID),
                                         new TableRow(new Label { ID = "lblLicDat", Text = "Licence date:" }, ctrlLicDate),
+                                        new TableRow(new Label { ID = "lblLicVersion", Text = "Licence version:" }, ctrlLicVersion),
 		                            } }}},
                     null,
                     new StackLayout { Spacing = iMargin, Orientation = Orientation.Horizontal, Items = { ctrlBtnUnregister, null, ctrlBtnClose}},

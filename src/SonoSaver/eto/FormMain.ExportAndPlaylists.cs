@@ -113,8 +113,8 @@ namespace SonoSaver.eto
               ctrlInfo.Text = message;
               Log(message, true);
             }
-
-            ctrlInfo.Text = GetMessageText("msgSuccess");
+            else
+              ctrlInfo.Text = GetMessageText("msgSuccess");
           }
           catch (Exception ex)
           {

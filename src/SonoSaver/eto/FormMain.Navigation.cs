@@ -403,7 +403,8 @@ namespace SonoSaver.eto
                 worker.RunWorkerCompleted += (runWorkerCompleted_sender, runWorkerCompleted_e) =>
                 {
                     LoadPlaylists();
-                    ctrlInfo.Text = GetMessageText("msgBackupSelection");
+                    ctrlInfo.Text = runWorkerCompleted_e.Error != null ? string.Format(GetMessageText("msgError"), runWorkerCompleted_e.Error.Message)
+                        : GetMessageText(CurrentStep == Step.Export_Selection ? "msgExportSelection" : "msgBackupSelection");
                     ctrlBtnReloadPlaylists.Enabled = ctrlPlaylists.Enabled = true;
                 };
                 worker.RunWorkerAsync();

@@ -342,9 +342,9 @@ namespace SonoSaver.eto
 
                     m_dataSetSonos.Playlist.ImportRow(row);
                     Data.DataSetSonos.PlaylistRow backupRow = m_dataSetSonos.Playlist.FindById(row.Id);
-                    timer.Start();
+                    Application.Instance.Invoke(timer.Start);
                     int trackCounter = LoadTracksOfPlaylist(backupRow, worker);
-                    timer.Stop();
+                    Application.Instance.Invoke(timer.Stop);
                     if (trackCounter == 0)
                     {
                         m_dataSetSonos.Playlist.RemovePlaylistRow(backupRow);

@@ -93,7 +93,7 @@ namespace SonoSaver.eto
                 string.Join(seperator, selectedPlaylists.Select(p => GetPlaylistRestoreName(p)).ToList());
 
             // Playlist Rename warnings
-            if ((RestoreNameMode)ctrlRestoreNameModes.Tag == RestoreNameMode.PostfixOnNew)
+            if ((RestoreNameMode)ctrlRestoreNameModes.Tag == RestoreNameMode.RenameExisting)
             {
                 List<string> selectedPlaylistNames = selectedPlaylists.Select(p => GetPlaylistRestoreName(p)).ToList();
                 List<string> toRename = QueryDevice.Playlists.Where(p => selectedPlaylistNames.Contains(p.Name) && p.SonosSystem.Location == ctrlSystems.SelectedKey).Select(p => p.Name).ToList();

@@ -72,6 +72,8 @@ namespace SonoSaver.Tests
                 Assert.True(QueryDevice.IsMuted(zone));
                 QueryDevice.ToggleMute(zone);
                 Assert.False(QueryDevice.IsMuted(zone));
+                // a speaker that doesn't answer: not muted
+                Assert.False(QueryDevice.IsMuted(ProgramRunner.NoSpeakerZone));
             }
         }
 

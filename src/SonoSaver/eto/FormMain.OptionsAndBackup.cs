@@ -360,7 +360,7 @@ namespace SonoSaver.eto
             }
             e.Cancel = worker.CancellationPending;
             if (!e.Cancel)
-                timer.Dispose();
+                Application.Instance.Invoke(timer.Dispose);
 
         }
         private void BackupWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

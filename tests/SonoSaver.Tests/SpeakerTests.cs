@@ -37,6 +37,12 @@ namespace SonoSaver.Tests
             return speaker;
         }
 
+        /// <summary>The lock the speaker answers each call under: while it is held, the speaker answers nothing.</summary>
+        public static object Lock(Speaker speaker)
+        {
+            return typeof(Speaker).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker);
+        }
+
         public static int CountItems(string didl)
         {
             return XDocument.Parse(didl).Descendants(Didl + "item").Count();
@@ -202,8 +208,7 @@ namespace SonoSaver.Tests
                     Assert.Equal(2, ReadBackups(file).Count);
 
                     // the speaker answers no call for 20 s: the backup is cancelled, nothing more is loaded or written
-                    object speakerLock = typeof(Speaker).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker);
-                    lock (speakerLock)
+                    lock (TestSpeaker.Lock(speaker))
                     {
                         ProgramRunner.Click(form, formMain, "ctrlBtnStartBackup");
                         ProgramRunner.WaitFor(() => LogText(form, formMain).Contains("took longer than 20s --> cancelling.") ? string.Empty : null);
@@ -290,7 +295,7 @@ namespace SonoSaver.Tests
                     // the speaker answers a playlist without an id: the reload reports the error
                     ProgramRunner.Click(form, formMain, "ctrlBtnBack");
                     ProgramRunner.Click(form, formMain, "ctrlBtnBack");
-                    lock (typeof(Speaker).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker))
+                    lock (TestSpeaker.Lock(speaker))
                         data.Add(new XElement(TestSpeaker.Didl + "container", new XElement(TestSpeaker.Dc + "title", "No id")));
                     ProgramRunner.Click(form, formMain, "ctrlBtnReloadPlaylists");
                     ProgramRunner.WaitUntilEnabled(form, formMain, "ctrlBtnReloadPlaylists");
